@@ -1,0 +1,559 @@
+using System;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+using System.Xml;
+using System.Runtime.CompilerServices;
+using GoldPocket.Util.Tracing;
+using FlashServer;
+using ChatSrv;
+
+namespace AdminSrv
+{
+	//========================================================================
+	public class adminSrv
+	{
+		private Socket m_mainSocket;
+		private AsyncCallback pfnWorkerCallBack;
+		private AsyncCallback m_pfnCallBack2 ;
+		private SocketServer myEventServer;
+		private chatSrv myChatServer;
+		
+		public adminSrv()
+		{
+		}
+		
+		public adminSrv(IPEndPoint ipLocal, SocketServer eventServer, chatSrv chatServer)
+		{
+			myEventServer = eventServer;
+			myChatServer = chatServer;
+			startConnect(ipLocal);
+		}
+		
+		public void startConnect(IPEndPoint ipLocal)
+		{
+			try
+			{
+				m_mainSocket = new Socket(AddressFamily.InterNetwork , SocketType.Stream, ProtocolType.Tcp);
+				m_mainSocket.Bind(ipLocal);
+				m_mainSocket.Listen(4);
+				m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
+			}
+			catch(SocketException)
+			{
+			}
+		}
+		
+		public void OnClientConnect(IAsyncResult asyn)
+		{
+			try
+			{
+				Socket workerSocket = m_mainSocket.EndAccept (asyn);
+				adminUser myPkt = new adminUser(workerSocket, "0");
+				WaitForData(myPkt);
+				m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
+			}
+			catch(ObjectDisposedException)
+			{
+				TraceWrapper.TraceError("OnClientConnection: Socket has been closed");
+			}
+			catch(SocketException)
+			{
+			}
+		}
+		
+		//========================================================================
+		public  void WaitForData(adminUser theSocPkt)
+		{
+			try
+			{  
+				if  (pfnWorkerCallBack == null)
+				{
+					pfnWorkerCallBack = new AsyncCallback (OnDataReceived);
+				}
+				theSocPkt.DataBuffer = new byte[1024];
+				theSocPkt.ThisSocket.BeginReceive(theSocPkt.DataBuffer, 0,  theSocPkt.DataBuffer.Length, SocketFlags.None, pfnWorkerCallBack, theSocPkt);
+			}      
+			catch(SocketException)
+			{
+			}
+		}
+		
+		//========================================================================
+		public void OnDataReceived(IAsyncResult asyn)
+		{
+            adminUser theSockId = (adminUser)asyn.AsyncState ;
+			try
+			{
+				int iRx  = theSockId.ThisSocket.EndReceive (asyn);
+				System.String szData = System.Text.Encoding.ASCII.GetString(theSockId.DataBuffer, 0, iRx);
+				if (szData.Length == 0)
+					return;
+				try
+				{
+					XmlDocument xDoc = new XmlDocument();
+					xDoc.LoadXml(szData);
+					if (xDoc.HasChildNodes)
+					{
+						XmlNodeList xNodeList = xDoc.ChildNodes;
+						if (xNodeList[0].Name.Equals("admin"))
+						{
+							string msgType = xNodeList[0].Attributes["type"].Value.ToString();
+							string roomName = "";
+							string user = "";
+							string msg = "";
+							string userId = "";
+                            switch (msgType)
+                            {
+                                case "000":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    break;
+                                case "100":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    returnChatRoomsList(theSockId);
+                                    break;
+                                case "101":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    roomName = xNodeList[0].Attributes["room"].Value.ToString();
+                                    returnChatRoomUsersList(theSockId, roomName);
+                                    break;
+                                case "102":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    returnEventProducersUserList(theSockId);
+                                    break;
+                                case "103":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    if (xNodeList[0].HasChildNodes)
+                                    {
+                                        XmlNodeList xRoomList = xNodeList[0].ChildNodes;
+                                        for (int i = 0; i < xRoomList.Count; i++)
+                                        {
+                                            if (xRoomList[i].Name.Equals("r"))
+                                            {
+                                                chatRoom newRoom = new chatRoom();
+                                                newRoom.RoomName = xRoomList[i].Attributes["n"].Value.ToString();
+                                                newRoom.ClientKey = xRoomList[i].Attributes["c"].Value.ToString();
+                                                newRoom.SpawnedName = xRoomList[i].Attributes["s"].Value.ToString();
+                                                newRoom.RoomMaySpawn = Convert.ToBoolean(xRoomList[i].Attributes["maySpawn"].Value.ToString());
+                                                newRoom.IsSpawned = Convert.ToBoolean(xRoomList[i].Attributes["isSpawned"].Value.ToString());
+                                                newRoom.MaxUsers = Convert.ToInt32(xRoomList[i].Attributes["max"].Value.ToString());
+                                                newRoom.RoomTimeZone = xRoomList[i].Attributes["time"].Value.ToString();
+                                                newRoom.SFilter = new stringFilter(xRoomList[i].Attributes["sFilter"].Value.ToString());
+                                                newRoom.RoomType = xRoomList[i].Attributes["t"].Value.ToString();
+                                                createChatRoom(newRoom, theSockId.ClientKey);
+                                            }
+                                        }
+                                    }
+                                    break;
+                                case "104":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    if (xNodeList[0].HasChildNodes)
+                                    {
+                                        XmlNodeList xRoomList = xNodeList[0].ChildNodes;
+                                        for (int i = 0; i < xRoomList.Count; i++)
+                                        {
+                                            if (xRoomList[i].Name.Equals("r"))
+                                            {
+                                                chatRoom newRoom = new chatRoom();
+                                                newRoom.RoomName = xRoomList[i].Attributes["n"].Value.ToString();
+                                                newRoom.ClientKey = xRoomList[i].Attributes["c"].Value.ToString();
+                                                newRoom.SpawnedName = xRoomList[i].Attributes["s"].Value.ToString();
+                                                newRoom.RoomMaySpawn = Convert.ToBoolean(xRoomList[i].Attributes["maySpawn"].Value.ToString());
+                                                newRoom.IsSpawned = Convert.ToBoolean(xRoomList[i].Attributes["isSpawned"].Value.ToString());
+                                                newRoom.MaxUsers = Convert.ToInt32(xRoomList[i].Attributes["max"].Value.ToString());
+                                                newRoom.RoomTimeZone = xRoomList[i].Attributes["time"].Value.ToString();
+                                                newRoom.SFilter = new stringFilter(xRoomList[i].Attributes["sFilter"].Value.ToString());
+                                                newRoom.RoomType = xRoomList[i].Attributes["t"].Value.ToString();
+                                                modifyChatRoom(newRoom, theSockId.ClientKey);
+
+                                            }
+                                        }
+                                    }
+                                    break;
+                                case "555":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    placeWatchOnUser(theSockId, user);
+                                    break;
+                                case "556":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    toggleUserCanChat(theSockId, user);
+                                    break;
+                                case "557":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    BroadcastMessage(theSockId, msg);
+                                    break;
+                                case "558":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendChatServerMsgToClient(formatAdminChatMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "559":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    BroadcastMessage(theSockId, formatAdminChatWarning(msg));
+                                    break;
+                                case "560":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendChatServerMsgToClient(formatAdminChatWarning(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "561":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendEventServerMsgToClient(formatAdminEventWarning(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "562":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendEventServerMsgToClient(formatAdminEventMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "563":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendChatServerMsgToRoom(formatAdminChatMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "564":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendChatServerMsgToRoom(formatAdminChatWarning(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "888":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendChatServerMsgToClient(formatAdminChatKickMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "889":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendEventServerMsgToClient(formatAdminEventKickMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "998":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendChatServerMsgToClient(formatAdminChatBanMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                                case "999":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    msg = xNodeList[0].Attributes["msg"].Value.ToString();
+                                    sendEventServerMsgToClient(formatAdminEventBanMessage(msg), user, theSockId.ClientKey);
+                                    break;
+                            }
+						}
+					}
+				}
+				catch (Exception )
+				{
+				}
+				WaitForData(theSockId);
+			}
+			catch(ObjectDisposedException)
+			{
+				TraceWrapper.TraceError("OnDataReceived: Socket has been closed");
+				WaitForData(theSockId);
+			}
+			catch(SocketException)
+			{
+			}
+		}
+		
+		//========================================================================
+		public void onDataSent(IAsyncResult asyn)
+		{
+			Socket workerSocket = (Socket)asyn.AsyncState;
+			try
+			{
+				int iSent  = workerSocket.EndSend(asyn);
+			}
+			catch
+			{
+			}
+		}
+		
+		
+		//========================================================================
+		public void sendEventServerMsg(string msg, string producerId)
+		{
+			myEventServer.SendMsg(msg, producerId);
+		}
+		
+		public void sendEventServerMsgToClient(string msg, string clientKey, string producerId)
+		{
+			UserConnection connection = myEventServer.lookupUserName(clientKey, producerId);
+			myEventServer.SendMsgToClient(msg, connection);
+		}
+        
+        private string formatAdminEventKickMessage(string msg)
+        {
+            string temp = "<admin type =\"70707070\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+        
+        private string formatAdminEventBanMessage(string msg)
+        {
+            string temp = "<admin type =\"71717171\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+
+        
+        private string formatAdminEventWarning(string msg)
+        {
+            string temp;
+            temp = "<admin type =\"60606060\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+        
+        private string formatAdminEventMessage(string msg)
+        {
+            string temp;
+            temp = "<admin type =\"50505050\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+	    
+	    private string formatAdminChatKickMessage(string msg)
+        {
+            string temp = "<chat type =\"80808080\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+
+	    private string formatAdminChatBanMessage(string msg)
+        {
+            string temp = "<chat type =\"81818181\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+        
+        public void kickUser(string clientKey, string producer)
+        {
+            myEventServer.removeUser(clientKey, producer);
+        }
+
+        //### RETURN EVENT PRODUCERS USER TABLE ### [3]
+        public void returnEventProducersUserList(adminUser user)
+        {
+            UserConnection[] connections = myEventServer.getProducersUserList(user.ClientKey);
+            string msg = "<admin type=\"102\">";
+            foreach (UserConnection connection in connections)
+            {
+                msg += connection.toXML();
+            }
+            msg += "</admin>";
+            byte[] byData = new byte[msg.Length];
+            ASCIIEncoding objEncoding = new ASCIIEncoding();
+            objEncoding.GetBytes(msg, 0, msg.Length, byData, 0);
+            if (m_pfnCallBack2 == null)
+            {
+                m_pfnCallBack2 = new AsyncCallback (onDataSent);
+            }
+            Socket workerSocket = user.ThisSocket;
+            user.ThisSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None, 
+                m_pfnCallBack2, workerSocket);
+        }
+	    
+        
+	    private string formatAdminChatMessage(string msg)
+        {
+            string temp;
+            temp = "<chat type =\"50505050\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+        
+        private string formatAdminChatWarning(string msg)
+        {
+            string temp;
+            temp = "<chat type =\"60606060\" msg=\"" + msg + "\" user=\"Administrator\"/>";
+            return temp;
+        }
+        
+        public void sendChatServerMsg(string msg, string producer)
+        {
+            msg = formatAdminChatMessage(msg);
+            msg = msg + '\0';
+            myChatServer.SendMsg(msg, producer);
+        }
+        
+        public void sendChatServerMsgToClient(string msg, string clientKey, string producer)
+        {
+            msg = msg + '\0'; 
+            chatUser connection = myChatServer.lookupUser(clientKey, producer);
+            myChatServer.SendMsg(msg, connection);
+        }
+        
+        public void sendChatServerMsgToRoom(string msg, string roomName, string producer)
+        {
+            msg = msg + '\0'; 
+            myChatServer.SendMsg(msg, roomName, producer);
+        }
+        
+        public void sendChatServerWarning(string msg, string producer)
+        {
+            msg = formatAdminChatWarning(msg);
+            msg = msg + '\0';
+            myChatServer.SendMsg(msg, producer);
+        }
+
+	    public void sendChatServerWarningToClient(string msg, string clientKey, string producer)
+        {
+            msg = formatAdminChatWarning(msg);
+            msg = msg + '\0';
+            chatUser connection = myChatServer.lookupUser(clientKey, producer);
+            myChatServer.SendMsg(msg, connection);
+
+        }
+
+        public void sendChatServerWarningToRoom(string msg, string roomName, string producer)
+        {
+            msg = formatAdminChatWarning(msg);
+            msg = msg + '\0';
+            myChatServer.SendMsg(msg, roomName, producer);
+        }
+        
+        public void kickUser(string kickMsg, string clientKey, string roomName, string producer)
+        {
+            chatUser connection = myChatServer.lookupUser(clientKey, producer);
+            myChatServer.SendMsg(kickMsg, connection);
+            myChatServer.removeUser(clientKey, roomName, producer);
+        }
+
+        //### RETURN CHAT ROOM USER TABLE ### [2]
+        public void returnChatRoomUsersList(adminUser user, string roomName)
+        {
+            chatUser[] chatusers = myChatServer.getRoomUsersList(user.ClientKey, roomName);
+            string msg = "<admin type=\"101\" r=\"" + roomName + "\">";
+            foreach (chatUser chatuser in chatusers)
+            {
+                msg += chatuser.toXML();
+            }
+            msg += "</admin>";
+            byte[] byData = new byte[msg.Length];
+            ASCIIEncoding objEncoding = new ASCIIEncoding();
+            objEncoding.GetBytes(msg, 0, msg.Length, byData, 0);
+            if (m_pfnCallBack2 == null)
+            {
+                m_pfnCallBack2 = new AsyncCallback (onDataSent);
+            }
+            Socket workerSocket = user.ThisSocket;
+            user.ThisSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None,
+                m_pfnCallBack2, workerSocket);
+        }
+
+        //### RETURN CHAT ROOM LIST ### [1]
+        public void returnChatRoomsList(adminUser user)
+        {
+            chatRoom[] chatrooms = myChatServer.getRoomList(user.ClientKey);
+            string msg = "<admin type=\"100\">";
+            foreach (chatRoom chatroom in chatrooms)
+            {
+                msg += chatroom.ToXML();
+            }
+            msg += "</admin>";
+            byte[] byData = new byte[msg.Length];
+            ASCIIEncoding objEncoding = new ASCIIEncoding();
+            objEncoding.GetBytes(msg, 0, msg.Length, byData, 0);
+            if (m_pfnCallBack2 == null)
+            {
+                m_pfnCallBack2 = new AsyncCallback (onDataSent);
+            }
+            Socket workerSocket = user.ThisSocket;
+            user.ThisSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None,
+                m_pfnCallBack2, workerSocket);
+        }
+        
+        public chatUser lookupChatUser(string name, string producerId)
+        {
+            return myChatServer.lookupUser(name, producerId);
+        }
+        
+        //### PLACE WATCH ON USER ### [6]
+        public void placeWatchOnUser(adminUser user, string name)
+        {
+            myChatServer.placeWatchOnUser(user, lookupChatUser(name, user.ClientKey));
+        }
+
+        //### TOGGLE USER CAN CHAT ### [7]
+        public void toggleUserCanChat(adminUser user, string name)
+        {
+            myChatServer.toggleUserCanChat(lookupChatUser(name, user.ClientKey));
+        }
+        
+        //### BROADCAST MESSSAGE ### [8]
+        public void BroadcastMessage(adminUser user, string msg)
+        {
+            myChatServer.SendMsg(msg, user.ClientKey);
+        }
+
+        //### CREATE NEW CHATROOM ### [4]
+        public void createChatRoom(chatRoom newRoom, string producer)
+        {
+            myChatServer.createChatRoom(newRoom, producer);
+        }
+
+        public void createChatRoom(string name, string type, int maxusers, bool roomsSpawn,
+            string[] sFilter)
+        {
+            myChatServer.createChatRoom(name, type, maxusers, roomsSpawn, sFilter);
+        }
+
+        //### MODIFY CHATROOM ### [5]
+        public void modifyChatRoom(chatRoom newRoom, string producer)
+        {
+            myChatServer.modifyRoom(newRoom, producer);
+        }
+
+        public void modifyChatRoom(string originalRoomName, string producer, 
+            string name, string type, int maxusers, bool roomsSpawn, string[] sFilter){
+            myChatServer.modifyRoom(originalRoomName, producer, name, type, maxusers, roomsSpawn, sFilter);
+        }
+    }
+
+    //========================================================================
+    public class adminUser
+    {
+        private Socket thisSocket;
+        private string clientKey = null;
+        private byte[] dataBuffer = new Byte[1024]; 
+    
+        
+        public adminUser(Socket s, string k)
+        {
+            thisSocket = s;
+            this.ClientKey = k;
+        }
+
+        public Socket ThisSocket
+        {
+            get { return thisSocket; }
+            set { thisSocket = value;}
+        }
+
+        public string ClientKey
+        {
+            get { return clientKey; }
+            set { clientKey = value; }
+        }
+
+        public byte[] DataBuffer
+        {
+            get { return dataBuffer; }
+            set { dataBuffer = value; }
+        }
+
+        public void EndConnections()
+        {
+            if (thisSocket != null)
+                thisSocket.Close();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Jalvemex.Flash.SocketServerConsole
+{
+    class SocketServerConsole
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            SocketServerSpawner myServerSpawner = new SocketServerSpawner();
+            myServerSpawner.OnStart();
+            Console.WriteLine("Please enter q to quit");
+            string cmd = Console.ReadLine();
+            // Only an exact lowercase "q" stops the server; any other input lets Main return
+            // without calling OnStop.
+            if (cmd.Equals("q"))
+                myServerSpawner.OnStop();
+        }
+    }
+}

@@ -1,0 +1,344 @@
+using System;
+using System.Net;
+using System.Windows.Forms;
+using System.Net.Sockets;
+using System.Text;
+using ChatSrv;
+using System.Xml;
+
+namespace AdminTool
+{
+	public class UserMonitorClient
+	{
+		public string adminServerIP = "";
+        public string adminServerPort = "";
+        private IAsyncResult m_result;
+		private AsyncCallback m_pfnCallBack ;
+		private AsyncCallback m_pfnCallBack2 ;
+		private Socket m_clientSocket ;
+        private AdminToolManager m_Manager;
+        private byte[] m_dataBuffer = new byte[10];
+        private MessageFactory m_MessageFactory = new MessageFactory();
+        private string m_ProducerID = ""; 
+        UserMonitor myWindow;
+        string m_UserName = "";
+
+
+		public UserMonitorClient(string ip, string port, AdminToolManager manager, string name, UserMonitor window)
+		{
+            m_Manager = manager;
+			adminServerIP = ip;
+			adminServerPort = port;
+			m_UserName = name;
+			myWindow = window;
+			m_ProducerID = m_Manager.m_CurrentUser.M_Client.M_ProducerID;
+		}
+
+		public bool loginUser(string username, string password)
+		{
+			m_ProducerID = "10102";
+
+			return true;
+		}
+
+		public void ConnectToAdminServer()
+		{
+			try
+			{
+				// Create the socket instance
+				m_clientSocket = new Socket ( AddressFamily.InterNetwork, SocketType.Stream,ProtocolType.Tcp );
+
+				// Cet the remote IP address
+				IPAddress ip = IPAddress.Parse (adminServerIP);
+				int iPortNo = System.Convert.ToInt16 (adminServerPort);
+				// Create the end point 
+				IPEndPoint ipEnd = new IPEndPoint ( ip,iPortNo);
+				// Connect to the remote host
+				m_clientSocket.BeginConnect(ipEnd, new AsyncCallback(onJalbebexConnect), m_clientSocket);
+
+            }
+			catch(SocketException se)
+			{
+				string str;
+				str = "\nConnection failed, is the server running?\n" + se.Message ;
+				MessageBox.Show(str);
+			}
+		}
+		public void onJalbebexConnect(IAsyncResult asyn)
+		{
+			Socket s = (Socket)asyn.AsyncState;
+			s.EndConnect(asyn);
+			if(m_clientSocket.Connected)
+			{
+				createMonitorUserRequest();
+	            WaitForData();
+            }
+
+		}
+
+        public void WaitForData()
+		{
+			try
+			{
+				if  ( m_pfnCallBack == null ) 
+				{
+					m_pfnCallBack = new AsyncCallback (OnDataReceived);
+				}
+				adminPacket theSocPkt = new adminPacket ();
+				theSocPkt.thisSocket = m_clientSocket;
+				// Start listening to the data asynchronously
+				m_result = m_clientSocket.BeginReceive (
+				theSocPkt.dataBuffer ,
+					0,theSocPkt.dataBuffer.Length,
+					SocketFlags.None,
+					m_pfnCallBack ,
+					theSocPkt
+					);
+			}
+			catch(SocketException)
+			{
+			}
+		}
+
+		public void onDataSent(IAsyncResult asyn)
+        {
+			
+		}
+
+		public void OnDataReceived(IAsyncResult asyn)
+		{
+			try
+			{
+				adminPacket theSockId = (adminPacket)asyn.AsyncState ;
+				int iRx  = theSockId.thisSocket.EndReceive (asyn);
+
+				string receivedMessage = System.Text.Encoding.ASCII.GetString(theSockId.dataBuffer,0,iRx);
+                
+                XmlDocument doc = new XmlDocument();		
+		        doc.LoadXml(receivedMessage);
+
+                myWindow.userMessageListBox.Items.Add(doc.FirstChild.Attributes["msg"].Value.ToString());
+				// Continue the waiting for data on the Socket
+				WaitForData();
+			}
+			catch (ObjectDisposedException )
+			{
+				System.Diagnostics.Debugger.Log(0,"1","\nOnDataReceived: Socket has been closed\n");
+			}
+			catch (SocketException)
+			{
+            }
+		}
+
+		public void requestRoomList()
+		{
+            try
+            {
+                if (m_clientSocket != null)
+                {
+                    // not connect
+                    if (!m_clientSocket.Connected)
+                    {
+                        ConnectToAdminServer();
+                        return;
+                    }
+
+                    // Request room list
+                    string sMsg = m_MessageFactory.createRoomListRequest(m_ProducerID);
+                    // Convert to byte array and send it.
+                    Byte[] byData = new Byte[sMsg.Length];
+                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+
+                    if (m_pfnCallBack2 == null)
+                    {
+                        m_pfnCallBack2 = new AsyncCallback(onDataSent);
+                    }
+                    adminPacket theSocPkt = new adminPacket();
+                    theSocPkt.thisSocket = m_clientSocket;
+                    m_clientSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None, m_pfnCallBack2, theSocPkt);
+                }
+                else
+                {
+                    ConnectToAdminServer();
+                    return;
+                }
+            }
+			catch(Exception)
+			{}
+		}
+        public void requestEventUserList()
+        {
+            try
+            {
+                if (m_clientSocket != null)
+                {
+                    // not connect
+                    if (!m_clientSocket.Connected)
+                    {
+                        ConnectToAdminServer();
+                        return;
+                    }
+
+                    // Request event user list
+                    string sMsg = m_MessageFactory.createEventUserListRequest(m_ProducerID);
+                    // Convert to byte array and send it.
+                    Byte[] byData = new Byte[sMsg.Length];
+                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+
+                    if (m_pfnCallBack2 == null)
+                    {
+                        m_pfnCallBack2 = new AsyncCallback(onDataSent);
+                    }
+                    adminPacket theSocPkt = new adminPacket();
+                    theSocPkt.thisSocket = m_clientSocket;
+                    m_clientSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None, m_pfnCallBack2, theSocPkt);
+                }
+                else
+                {
+                    ConnectToAdminServer();
+                    return;
+                }
+            }
+            catch (Exception)
+            { }
+        }
+
+        public void requestUsersList(chatRoom lookupRoom)
+        {
+            try
+            {
+                if (m_clientSocket != null)
+                {
+                    // not connect
+                    if (!m_clientSocket.Connected)
+                    {
+                        ConnectToAdminServer();
+                        return;
+                    }
+
+                    // Request user list of the room
+                    string sMsg = m_MessageFactory.createUserListRequest(m_ProducerID, lookupRoom.ClientKey);
+                    // Convert to byte array and send it.
+                    Byte[] byData = new Byte[sMsg.Length];
+                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+
+                    if (m_pfnCallBack2 == null)
+                    {
+                        m_pfnCallBack2 = new AsyncCallback(onDataSent);
+                    }
+                    adminPacket theSocPkt = new adminPacket();
+                    theSocPkt.thisSocket = m_clientSocket;
+                    m_clientSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None, m_pfnCallBack2, theSocPkt);
+                }
+                else
+                {
+                    ConnectToAdminServer();
+                    return;
+                }
+            }
+            catch (Exception)
+            { }
+        }
+
+        public void createMonitorUserRequest()
+        {
+            try
+            {
+                if (m_clientSocket != null)
+                {
+                    // not connect
+                    if (!m_clientSocket.Connected)
+                    {
+                        ConnectToAdminServer();
+                        return;
+                    }
+
+                    // Request monitoring of the user
+                    string sMsg = m_MessageFactory.createMonitorUserRequest(m_ProducerID,m_UserName);
+                    // Convert to byte array and send it.
+                    Byte[] byData = new Byte[sMsg.Length];
+                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+
+                    if (m_pfnCallBack2 == null)
+                    {
+                        m_pfnCallBack2 = new AsyncCallback(onDataSent);
+                    }
+                    adminPacket theSocPkt = new adminPacket();
+                    theSocPkt.thisSocket = m_clientSocket;
+                    m_clientSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None, m_pfnCallBack2, theSocPkt);
+                }
+                else
+                {
+                    ConnectToAdminServer();
+                    return;
+                }
+            }
+            catch (Exception)
+            { }
+        }
+		public void sendMyId()
+		{
+			try
+			{
+				if (m_clientSocket != null)
+				{
+					// not connect
+					if (!m_clientSocket.Connected) 
+					{
+						ConnectToAdminServer();
+						return;
+					}
+                    string sMsg = "<admin type=\"000\"" + " id=\"" + m_ProducerID + "\"/>"; ;
+					// Convert to byte array and send it.
+					Byte[] byData = new Byte[sMsg.Length]; 
+                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+
+					if(m_pfnCallBack2 == null )
+					{
+						m_pfnCallBack2 = new AsyncCallback (onDataSent);
+					}
+					adminPacket theSocPkt = new adminPacket ();
+					theSocPkt.thisSocket = m_clientSocket;
+					m_clientSocket.BeginSend (
+						byData, 0, byData.Length,
+						SocketFlags.None,
+						m_pfnCallBack2,
+						theSocPkt);
+
+					
+				}
+				else
+				{
+					ConnectToAdminServer();
+					return;
+				}
+				
+			}
+			catch(Exception)
+			{
+
+			}
+		}
+        public void DisconnectFromSocketServer()
+		{
+			try
+			{
+				// Close the socket if it is still open
+				m_clientSocket.Shutdown(SocketShutdown.Both);
+				m_clientSocket.Close();
+			}
+			catch(SocketException se)
+			{
+				string str;
+				str = "\nConnection failed, is the server running?\n" + se.Message ;
+				MessageBox.Show(str);
+			}
+        }
+        public class adminPacket
+        {
+            public Socket thisSocket;
+            public byte[] dataBuffer = new byte[1024];
+        }
+    }
+
+}     
