@@ -45,6 +45,12 @@ namespace AdminSrv
 			}
 		}
 		
+		public void StopListening()
+		{
+			if (m_mainSocket != null)
+				m_mainSocket.Close();
+		}
+		
 		public void OnClientConnect(IAsyncResult asyn)
 		{
 			try
@@ -184,7 +190,7 @@ namespace AdminSrv
                                 case "557":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    BroadcastMessage(theSockId, msg);
+                                    sendChatServerMsg(msg, theSockId.ClientKey);
                                     break;
                                 case "558":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
@@ -195,7 +201,7 @@ namespace AdminSrv
                                 case "559":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    BroadcastMessage(theSockId, formatAdminChatWarning(msg));
+                                    sendChatServerWarning(msg, theSockId.ClientKey);
                                     break;
                                 case "560":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
@@ -217,15 +223,25 @@ namespace AdminSrv
                                     break;
                                 case "563":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
-                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    roomName = xNodeList[0].Attributes["room"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToRoom(formatAdminChatMessage(msg), user, theSockId.ClientKey);
+                                    sendChatServerMsgToRoom(formatAdminChatMessage(msg), roomName, theSockId.ClientKey);
                                     break;
                                 case "564":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
-                                    user = xNodeList[0].Attributes["username"].Value.ToString();
+                                    roomName = xNodeList[0].Attributes["room"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToRoom(formatAdminChatWarning(msg), user, theSockId.ClientKey);
+                                    sendChatServerMsgToRoom(formatAdminChatWarning(msg), roomName, theSockId.ClientKey);
+                                    break;
+                                case "666":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    roomName = xNodeList[0].Attributes["roomname"].Value.ToString();
+                                    myChatServer.placeWatchOnRoom(theSockId, theSockId.ClientKey.Split('@')[0], roomName);
+                                    break;
+                                case "667":
+                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    roomName = xNodeList[0].Attributes["roomname"].Value.ToString();
+                                    myChatServer.removeWatchOnRoom(theSockId, theSockId.ClientKey.Split('@')[0], roomName);
                                     break;
                                 case "888":
                                     theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();

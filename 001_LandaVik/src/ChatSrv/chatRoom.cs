@@ -20,6 +20,7 @@ namespace ChatSrv
         private string roomPassword = "";
         private bool isSpawned = false;
         private bool roomMaySpawn = true;
+        private bool userCreated = false;
         private stringFilter sFilter = null;
         private int maxUsers= 25;
         int currentUsers = 0;
@@ -290,6 +291,12 @@ namespace ChatSrv
         {
             set { roomMaySpawn = value; }
             get { return roomMaySpawn; }
+        }
+        //sets whether a chat user, not an admin, created the room
+        public bool UserCreated
+        {
+            set { userCreated = value; }
+            get { return userCreated; }
         }
         //sets the censorship for the room
         public stringFilter SFilter
