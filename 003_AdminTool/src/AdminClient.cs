@@ -259,6 +259,7 @@ namespace AdminTool
 				adminPacket theSockId = (adminPacket)asyn.AsyncState;
 				theSockId.thisSocket.EndReceive(asyn);
 				string messageType = m_MessageFactory.getMessageType(theSockId.dataBuffer);
+				// The window's lists are filled on the window's own thread.
 
 				switch(messageType)
 				{
@@ -266,21 +267,21 @@ namespace AdminTool
 					case "100":  // a room list message
 						if (m_Manager.M_MainWindow != null)
 						{
-							m_Manager.M_MainWindow.UpdateRoomList(m_MessageFactory.getRoomList(theSockId.dataBuffer));
+							m_Manager.M_MainWindow.Invoke((MethodInvoker)delegate { m_Manager.M_MainWindow.UpdateRoomList(m_MessageFactory.getRoomList(theSockId.dataBuffer)); });
 						}
 						break;
 
 					case "101": // the user's room list message
 						if (m_Manager.M_MainWindow != null)
 						{
-							m_Manager.M_MainWindow.UpdateUserList(m_MessageFactory.getUserList(theSockId.dataBuffer));
+							m_Manager.M_MainWindow.Invoke((MethodInvoker)delegate { m_Manager.M_MainWindow.UpdateUserList(m_MessageFactory.getUserList(theSockId.dataBuffer)); });
 						}
 						break;
 
 					case "102": // an event user list message
 						if (m_Manager.M_MainWindow != null)
 						{
-							m_Manager.M_MainWindow.UpdateEventUserList(m_MessageFactory.getEventUserList(theSockId.dataBuffer));
+							m_Manager.M_MainWindow.Invoke((MethodInvoker)delegate { m_Manager.M_MainWindow.UpdateEventUserList(m_MessageFactory.getEventUserList(theSockId.dataBuffer)); });
 						}
 						break;
 
