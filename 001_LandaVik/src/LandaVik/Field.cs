@@ -16,10 +16,13 @@ namespace LandaVik
             Name = n;
             Val = v;
         }
+        /// <summary>
+        /// Copies the stored values as they are: i.Val is escaped already.
+        /// </summary>
         public Field(Field i)
         {
-            this.Name = i.Name;
-            this.Val = i.Val;
+            this.name = i.Name;
+            this.val = i.Val;
         }
         /// <summary>
         /// Values are written as given. Val has already been escaped by its setter.
