@@ -1,0 +1,62 @@
+using Admin;
+using ChatSrv;
+using FlashServer;
+using Xunit;
+
+public class AdminLibraryTests
+{
+    [Fact]
+    public void RoomManagerJoinsSpawnsLooksUpAndRemoves()
+    {
+        roomManager rooms = new roomManager(null);
+        ChatProducer p1 = rooms.getProducer("P1");
+        Assert.Equal("darn", p1.SFilter.ToString());
+        Assert.Equal("heck,drat", rooms.getProducer("P2").SFilter.ToString());
+        Assert.False(rooms.getProducer("P2").AllowUserCreatedRooms);
+
+        chatRoom lobby = new chatRoom("XLobby", 1);
+        lobby.SFilter = new stringFilter("darn");
+        rooms.addRoom(lobby, "P1");
+        Assert.Equal("P1XLobby", p1.lookupCompleteRoomName("XLobby"));
+        Assert.False(p1.addRoom(lobby));
+
+        chatUser ann = new chatUser();
+        ann.ClientKey = "ann";
+        ann.MyProducer = "P1";
+        chatUser ben = new chatUser();
+        ben.ClientKey = "ben";
+        ben.MyProducer = "P1";
+        Assert.Equal("<r n=\"XLobby\" v=\"XLobby\"/>", rooms.joinRoom(ann, "P1", "XLobby"));
+        string spawned = rooms.joinRoom(ben, "P1", "XLobby");
+        Assert.StartsWith("<r n=\"XLobby\" v=\"XLobby", spawned);
+        Assert.NotEqual("<r n=\"XLobby\" v=\"XLobby\"/>", spawned);
+        Assert.Equal(2, rooms.lookupSpawnedRooms("XLobby", "P1").Length);
+        Assert.Equal("", rooms.joinRoom(ann, "P1", "Nowhere"));
+        Assert.Equal("", rooms.joinRoom(ann, "Nobody", "XLobby"));
+
+        Assert.Same(ben, rooms.lookupUser("ben", "P1"));
+        Assert.Same(ann, rooms.lookupUser("ann", "XLobby", "P1"));
+        Assert.Same(lobby, rooms.lookupAllRoomsAUserIsIn(ann)[0]);
+        rooms.removeUser(ann, "XLobby");
+        Assert.Null(rooms.lookupUser("ann", "P1"));
+        Assert.Empty(rooms.lookupAllRoomsAUserIsIn(ann));
+        Assert.Null(rooms.getProducersChatRoomsList("Nobody"));
+    }
+
+    [Fact]
+    public void EventProducerKeepsTheFirstConnectionUnderAKey()
+    {
+        EventProducer producer = new EventProducer("P1");
+        UserConnection first = new UserConnection();
+        first.ClientKey = "eve";
+        UserConnection again = new UserConnection();
+        again.ClientKey = "eve";
+        Assert.True(producer.addUser(first));
+        Assert.False(producer.addUser(again));
+        Assert.Same(first, producer.lookupUser("eve"));
+        Assert.Equal("<u c=\"eve\"/>", producer.getCompleteList()[0].toXML());
+        Assert.True(producer.removeUser("eve"));
+        Assert.False(producer.removeUser(first));
+        Assert.Empty(producer.getCompleteList());
+    }
+}
