@@ -48,9 +48,8 @@ namespace FlashServer
 
                 // adminSrv keeps its bind error to itself, so its port is tried here first.
                 IPEndPoint adminEndPoint = new IPEndPoint(IPAddress.Any, adminPort);
-                Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                probe.Bind(adminEndPoint);
-                probe.Close();
+                using (Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                    probe.Bind(adminEndPoint);
                 myAdminServer = new adminSrv(adminEndPoint, this, myChatServer);
             }
             catch (SocketException)
