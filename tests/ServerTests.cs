@@ -43,6 +43,7 @@ public class ServerTests
                 new TcpClient("127.0.0.1", port).Close();
             console.StandardInput.WriteLine("q");
             Assert.True(console.WaitForExit(10000));
+            Assert.Equal(0, console.ExitCode);
         }
         Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 8345));
     }

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using GoldPocket.Util.Tracing;
 using Admin;
@@ -69,6 +70,10 @@ namespace FlashServer
                 myChatServer.StopListening();
             if (myAdminServer != null)
                 myAdminServer.StopListening();
+            // Closing completes the pending accepts and receives on the thread pool, within a few
+            // milliseconds. Mono aborts pool threads that still run when the program ends, so let
+            // those callbacks finish before returning.
+            Thread.Sleep(250);
         }
 
         public void OnClientConnect(IAsyncResult asyn)
