@@ -78,6 +78,7 @@ public class LandaVikTests
     public void ScheduleKeepsSegmentsInStartOrderWithTheirTriggers()
     {
         Event show = new Event("E1", "T1");
+        Assert.Null(show.lookUpByID("A"));
         show.addSegment(new Segment("00:10:00", "00:20:00", "B", "0"));
         show.addSegment(new Segment("00:00:00", "00:10:00", "A", "0"));
         show.addSegment(new Segment("00:10:00", "00:30:00", "C", "0"));
@@ -101,5 +102,17 @@ public class LandaVikTests
             + "<trigger alias=\"early\" starttime=\"00:00:05\" duration=\"10\" typeID=\"12\" itemID=\"102\"><fields></fields></trigger>"
             + "<trigger alias=\"Quiz &quot;1&quot; &amp; 2\" starttime=\"00:00:30\" duration=\"30\" typeID=\"9\" itemID=\"101\"><fields><field n=\"text\" v=\"Who &amp; &quot;why&quot;\"/></fields></trigger>"
             + "</triggers>\n</segment>\n", show.ToString());
+
+        // the array properties take the assigned array, on new objects too
+        Trigger trivia = new Trigger();
+        trivia.Fields = new Field[] { new Field("q", "1 < 2"), new Field("a", "yes") };
+        trivia.Fields = new Field[] { new Field("q", "1 < 2") };
+        Assert.Equal("<field n=\"q\" v=\"1 &lt; 2\"/>", Assert.Single(trivia.Fields).ToString());
+        Segment extra = new Segment();
+        extra.Triggers = new Trigger[] { trivia };
+        Assert.Same(trivia, Assert.Single(extra.Triggers));
+        Event rerun = new Event("E2", "T2");
+        rerun.Segments = show.Segments;
+        Assert.Equal("Live", rerun.lookUpByID("Live").Id);
     }
 }

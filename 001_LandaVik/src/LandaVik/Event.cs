@@ -60,9 +60,10 @@ namespace LandaVik
         /// </summary>
         public Segment lookUpByID(string id)
         {
-            foreach (Segment s in segments)
-                if (s.Id.Equals(id))
-                    return s;
+            if (segments != null)
+                foreach (Segment s in segments)
+                    if (s.Id.Equals(id))
+                        return s;
             return null;
         }
 
@@ -150,7 +151,7 @@ namespace LandaVik
             }
             set
             {
-                value.CopyTo(segments, 0);
+                segments = (Segment[])value.Clone();
             }
         }
     }

@@ -25,7 +25,7 @@ namespace LandaVik
             this.val = i.Val;
         }
         /// <summary>
-        /// Values are written as given. Val has already been escaped by its setter.
+        /// Values are written as given. Name and Val have already been escaped by their setters.
         /// </summary>
         public override string ToString()
         {
@@ -40,6 +40,8 @@ namespace LandaVik
             set
             {
                 name = value;
+                name = name.Replace("&", "&amp;");
+                name = name.Replace("\"", "&quot;");
                 // A string holding only a single NUL character is stored as empty.
                 name = (name.Equals("\0"))?"":name;
             }
@@ -57,6 +59,7 @@ namespace LandaVik
                 // again.
                 val = val.Replace("&", "&amp;");
                 val = val.Replace("\"", "&quot;");
+                val = val.Replace("<", "&lt;");
                 val = (val.Equals("\0")) ? "" : val;
             }
         }

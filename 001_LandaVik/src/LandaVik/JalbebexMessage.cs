@@ -122,15 +122,22 @@ namespace LandaVik
             header[2] = 0;
             header[3] = System.Convert.ToByte(version);
 
-            byte[] b = System.BitConverter.GetBytes(length);
+            // Length, type and session id go out big-endian, as decodeHeader reads them.
+            byte[] b = System.BitConverter.GetBytes((short)length);
+            if (System.BitConverter.IsLittleEndian)
+                Array.Reverse(b);
             header[4] = b[0];
             header[5] = b[1];
 
-            b = System.BitConverter.GetBytes(type);
+            b = System.BitConverter.GetBytes((short)type);
+            if (System.BitConverter.IsLittleEndian)
+                Array.Reverse(b);
             header[6] = b[0];
             header[7] = b[1];
 
-            b = System.BitConverter.GetBytes(sessionID);
+            b = System.BitConverter.GetBytes((int)sessionID);
+            if (System.BitConverter.IsLittleEndian)
+                Array.Reverse(b);
             header[8] = b[0];
             header[9] = b[1];
             header[10] = b[2];
@@ -261,7 +268,7 @@ namespace LandaVik
                     case "1":
                     {
                         // Set the pointer.
-                        dst[N] = System.Convert.ToSByte(buff[i]).ToString();
+                        dst[N] = buff[i].ToString();
                         i++;
                         break;
                     }
@@ -327,7 +334,7 @@ namespace LandaVik
                 case "1":
                     {
                         // Set the pointer.
-                        dst =  System.Convert.ToSByte(buff[i]);
+                        dst =  buff[i];
                         return i + 1;
                     }
 
@@ -1057,7 +1064,8 @@ namespace LandaVik
 
         private void bufferConversion(byte[] buff)
         {
-            if (validateAndSetLength(buff))
+            // A message built here rather than received has no buffer to convert.
+            if (buff != null && validateAndSetLength(buff))
             {
                 decodeHeader(buff);
 

@@ -145,7 +145,7 @@ namespace LandaVik
             }
             set
             {
-                value.CopyTo(triggers,0);
+                triggers = (Trigger[])value.Clone();
             }
         }
     }

@@ -21,7 +21,7 @@ namespace LandaVik
         }
         public Trigger(string a, string s, string d, string t, string i)
         {
-            this.alias = a;
+            this.Alias = a;
             this.starttime = s;
             this.duration = d;
             this.typeID = t;
@@ -147,11 +147,11 @@ namespace LandaVik
             }
             set
             {
-                // Assigning null clears all fields.
+                // Assigning null clears all fields; an array replaces them with a copy of it.
                 if (value == null)
                     fields = null;
                 else
-                    value.CopyTo(fields, 0);
+                    fields = (Field[])value.Clone();
             }
         }
     }
