@@ -44,6 +44,44 @@ public class AdminLibraryTests
     }
 
     [Fact]
+    public void RoomManagerListsEachRoomOnceUntilItIsRemoved()
+    {
+        roomManager rooms = new roomManager(null);
+        chatUser ann = new chatUser();
+        ann.ClientKey = "ann";
+        ann.MyProducer = "Unknown";
+        Assert.Empty(rooms.lookupAllRoomsAUserIsIn(ann));
+
+        // unknown producers share the one NoProducer; a key it holds already is not added again
+        Assert.True(rooms.addRoom("First", "Unknown"));
+        Assert.True(rooms.addRoom(new chatRoom("Second"), "Unknown"));
+        Assert.True(rooms.addRoom(new chatRoom("Second"), "Other"));
+        Assert.Equal(2, rooms.currentRoomsCount());
+        chatRoom second = rooms.lookupRoom("Second", "NoProducer");
+        Assert.Contains("sFilter=\"\"", second.ToXML());
+
+        // a user creating a room that exists joins it
+        ann.MyProducer = "NoProducer";
+        Assert.Equal("<r n=\"Second\" v=\"Second\"/>", rooms.addRoom("Second", ann));
+        Assert.True(second.containsUser("ann"));
+        Assert.Equal(2, rooms.currentRoomsCount());
+
+        rooms.removeRoom(second, "NoProducer");
+        Assert.Equal(1, rooms.currentRoomsCount());
+        Assert.True(rooms.addRoom(second, "NoProducer"));
+        Assert.Equal(2, rooms.currentRoomsCount());
+
+        // a spawned copy of a full room is listed too
+        rooms.addRoom(new chatRoom("Tiny", 1), "P1");
+        rooms.joinRoom(ann, "P1", "Tiny");
+        chatUser ben = new chatUser();
+        ben.ClientKey = "ben";
+        rooms.joinRoom(ben, "P1", "Tiny");
+        Assert.Equal(4, rooms.currentRoomsCount());
+        Assert.Equal(4, rooms.getCompleteList().Length);
+    }
+
+    [Fact]
     public void EventProducerKeepsTheFirstConnectionUnderAKey()
     {
         EventProducer producer = new EventProducer("P1");

@@ -109,13 +109,12 @@ namespace Admin
             ChatSrv.chatRoom[]  returnList = null;
             int             myIterator = 0;
 
-            // The count is taken under its own lock, and that lock is released before the filling
-            // loop. A room with this name added in between makes the array too short and the index
-            // overflows. A room removed in between leaves a trailing null slot.
-            returnList = new ChatSrv.chatRoom[ returnRoomCountWithSameRoomName( key ) ];
-
+            // The count is taken under the same lock as the filling loop (the lock is re-entrant),
+            // so no room can be added or removed in between.
             lock( m_RoomTable.SyncRoot )
             {
+                returnList = new ChatSrv.chatRoom[ returnRoomCountWithSameRoomName( key ) ];
+
                 // myEnumerator is an instance field, so two threads walking this producer share
                 // one enumerator. Each walk is correct only while the SyncRoot lock is held.
                 myEnumerator = m_RoomTable.GetEnumerator();
@@ -150,8 +149,9 @@ namespace Admin
             return returnCount;
         }
         /// <summary>
-        /// The complete name is the producer's ClientKey followed directly by the room name, with
-        /// no separator. For example, key "P1" and room "Lobby" give "P1Lobby". Callers use this
+        /// The complete name is the producer's ClientKey followed directly by the room name (a
+        /// spawned room's SpawnedName), with no separator. For example, key "P1" and room "Lobby"
+        /// give "P1Lobby". Callers use this
         /// string as the key into the manager-wide room list, and null means no room is held under
         /// this key.
         /// </summary>
@@ -161,7 +161,7 @@ namespace Admin
             {
                 if( m_RoomTable.ContainsKey( key ) )
                 {
-                    return this.ClientKey + ((ChatSrv.chatRoom)m_RoomTable[key]).RoomName;
+                    return this.ClientKey + ((ChatSrv.chatRoom)m_RoomTable[key]).SpawnedName;
                 }
                 else
                 {

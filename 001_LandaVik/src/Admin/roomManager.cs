@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Configuration;
 using System.Xml;
+using GoldPocket.Util.Tracing;
 
 namespace Admin
 {
@@ -41,8 +42,8 @@ namespace Admin
 
             try
             {
-                // A missing "producers" setting gives null, and LoadXml then throws, which the
-                // empty catch swallows. The manager then starts with no configured producers.
+                // A missing "producers" setting gives null, and LoadXml then throws; the catch
+                // traces the error. The manager then starts with no configured producers.
                 string produceString = ConfigurationSettings.AppSettings["producers"];
 
                 XmlDocument xDoc = new XmlDocument();
@@ -65,7 +66,7 @@ namespace Admin
                             {
                                 // All four attributes are required. A missing one gives null here,
                                 // which throws and, through the catch, skips every producer after
-                                // it as well.
+                                // it as well; the error is traced.
                                 string key = pNodeList[i].Attributes["value"].Value.ToString();
                                 ChatProducer temp = new ChatProducer(key);
 
@@ -88,8 +89,9 @@ namespace Admin
                     }//if has nodes
                 }//if has nodes
             }
-            catch
+            catch (Exception e)
             {
+                TraceWrapper.TraceError("createProducersFromAlteViaDB: " + e.Message);
             }
         }
         #endregion
@@ -114,7 +116,7 @@ namespace Admin
             lock( m_ProducersList.SyncRoot )
             {
                 returnList = new ChatProducer[ m_ProducersList.Count ];
-                myEnumerator = m_ProducersList.GetEnumerator();
+                IDictionaryEnumerator myEnumerator = m_ProducersList.GetEnumerator();
 
                 int i = 0;
                 while( myEnumerator.MoveNext() )
@@ -177,8 +179,8 @@ namespace Admin
             return true;
         }
         /// <summary>
-        /// An unknown producer key silently places the room under a new "NoProducer" producer. When
-        /// "NoProducer" already exists, the Add of that key below throws.
+        /// An unknown producer key silently places the room under the "NoProducer" producer, which
+        /// is created on first use.
         /// </summary>
         public bool addRoom(string roomName, string producer)
         {
@@ -201,23 +203,23 @@ namespace Admin
             }
             else
             {
-                tempProducer = new ChatProducer("NoProducer");
+                tempProducer = getProducer("NoProducer") ?? new ChatProducer("NoProducer");
                 tempProducer.addRoom( newRoom );
-                m_ProducersList.Add( tempProducer.ClientKey, tempProducer );
+                m_ProducersList[ tempProducer.ClientKey ] = tempProducer;
             }
             // finally add it to the complete list
-            m_CompleteRoomsList.Add( tempProducer.lookupCompleteRoomName( newRoom.ClientKey ), newRoom );
+            addToCompleteList( tempProducer, newRoom );
             return true;
         }
 
         /// <summary>
-        /// The creator joins the room before it is registered. The returned join message comes from
-        /// the new room even when a same-named room already existed.
+        /// The creator joins the room before it is registered. When a same-named room already
+        /// exists, the creator joins that room and the join message comes from it.
         /// </summary>
         public string addRoom(string roomName, ChatSrv.chatUser user)
         {
             ChatProducer tempProducer;
-            ChatSrv.chatRoom newRoom = new ChatSrv.chatRoom(roomName);
+            ChatSrv.chatRoom newRoom = lookupRoom( roomName, "NoProducer" ) ?? new ChatSrv.chatRoom(roomName);
             newRoom.joinRoom( user );
             
             if(m_ProducersList.ContainsKey("NoProducer"))
@@ -235,14 +237,13 @@ namespace Admin
                 m_ProducersList.Add( tempProducer.ClientKey, tempProducer );
             }
             // finally add it to the complete list
-            m_CompleteRoomsList.Add( tempProducer.lookupCompleteRoomName( newRoom.ClientKey ), newRoom );
+            addToCompleteList( tempProducer, newRoom );
             return newRoom.joinMsgReturnString();
         }
 
         /// <summary>
         /// Always files the room under "NoProducer". When the producer already holds this
-        /// ClientKey, the complete-name lookup finds the existing room and Add throws on the
-        /// duplicate key.
+        /// ClientKey, the existing room stays and the new one is not listed.
         /// </summary>
         public bool addRoom(ChatSrv.chatRoom newRoom)
         {
@@ -267,13 +268,13 @@ namespace Admin
             }
 
             // finally add it to the complete list
-            m_CompleteRoomsList.Add( tempProducer.lookupCompleteRoomName( newRoom.ClientKey ), newRoom );
+            addToCompleteList( tempProducer, newRoom );
                      
             return true;
         }
         /// <summary>
-        /// An unknown producer key falls back to a new "NoProducer" producer, and the Add below
-        /// throws if that key already exists.
+        /// An unknown producer key falls back to the "NoProducer" producer, which is created on
+        /// first use. A room whose ClientKey the producer holds already is not added again.
         /// </summary>
         public bool addRoom(ChatSrv.chatRoom newRoom, string producer)
         {
@@ -289,15 +290,27 @@ namespace Admin
             }
             else
             {
-                tempProducer = new ChatProducer("NoProducer");
+                tempProducer = getProducer("NoProducer") ?? new ChatProducer("NoProducer");
                 tempProducer.addRoom( newRoom );
-                m_ProducersList.Add( tempProducer.ClientKey, tempProducer );
+                m_ProducersList[ tempProducer.ClientKey ] = tempProducer;
             }
 
             // finally add it to the complete list
-            m_CompleteRoomsList.Add( tempProducer.lookupCompleteRoomName( newRoom.ClientKey ), newRoom );
+            addToCompleteList( tempProducer, newRoom );
             return true;
         }//addRoom
+
+        // Lists the room the producer holds under the room's ClientKey in the manager-wide list,
+        // unless it is listed there already.
+        private void addToCompleteList(ChatProducer producer, ChatSrv.chatRoom room)
+        {
+            string completeName = producer.lookupCompleteRoomName( room.ClientKey );
+            lock( m_CompleteRoomsList.SyncRoot )
+            {
+                if( !m_CompleteRoomsList.ContainsKey( completeName ) )
+                    m_CompleteRoomsList.Add( completeName, producer.lookupRoom( room.ClientKey ) );
+            }
+        }
 
         /// <summary>
         /// The join order is the named room, then same-named spawned rooms, then a new spawned
@@ -334,11 +347,11 @@ namespace Admin
                         return "";
                     else // well, I gave up,
                     {
-                        // The spawned copy goes only into the producer, not the manager-wide list,
-                        // so cleanUpLists never reaches it.
+                        // The spawned copy goes into the producer and the manager-wide list.
                         ChatSrv.chatRoom spawnedRoom = new ChatSrv.chatRoom(tempRoom, true);
                         spawnedRoom.joinRoom(user);
                         tempProducer.addRoom(spawnedRoom);
+                        addToCompleteList(tempProducer, spawnedRoom);
                         
                         return spawnedRoom.joinMsgReturnString();
                     }//gaveup
@@ -348,8 +361,8 @@ namespace Admin
         }//joinRoom
 
         /// <summary>
-        /// Removes the room from the producer only; its manager-wide entry stays. Always returns
-        /// true, even when nothing was removed.
+        /// Removes the room from the producer and the manager-wide list. Always returns true, even
+        /// when nothing was removed.
         /// </summary>
         public bool removeRoom(ChatSrv.chatRoom oldRoom, string producer)
         {
@@ -360,6 +373,9 @@ namespace Admin
                 if( m_ProducersList.ContainsKey( producer ) )
                 {
                     tempProducer = (ChatProducer)m_ProducersList[ producer ];
+                    string completeName = tempProducer.lookupCompleteRoomName( oldRoom.ClientKey );
+                    if( completeName != null )
+                        m_CompleteRoomsList.Remove( completeName );
                     tempProducer.removeRoom( oldRoom );
                 }
             }//lock
@@ -412,7 +428,7 @@ namespace Admin
             {
                 returnList = new ChatSrv.chatRoom[ m_CompleteRoomsList.Count ];
 
-                myEnumerator = m_CompleteRoomsList.GetEnumerator();
+                IDictionaryEnumerator myEnumerator = m_CompleteRoomsList.GetEnumerator();
 
                 int i=0;
                 while( myEnumerator.MoveNext() )
@@ -510,9 +526,10 @@ namespace Admin
 
             lock( m_CompleteRoomsList.SyncRoot )
             {
-                // An unknown MyProducer gives null here and the cast result throws. The lock is on
-                // the room list, while the producer table is read without its own lock.
-                ChatSrv.chatRoom[] testArray = ((ChatProducer)m_ProducersList[ user.MyProducer ]).getCompleteList();
+                // An unknown MyProducer gives no rooms. The lock is on the room list, while the
+                // producer table is read without its own lock.
+                ChatProducer tempProducer = getProducer( user.MyProducer );
+                ChatSrv.chatRoom[] testArray = (tempProducer == null) ? new ChatSrv.chatRoom[0] : tempProducer.getCompleteList();
                 foreach( ChatSrv.chatRoom tempRoom in testArray)
                     if (tempRoom.containsUser (user))
                         returnArray.Add(tempRoom);
@@ -527,11 +544,9 @@ namespace Admin
         }
         public void cleanUpLists()
         {
-            // This locks the wrapper, not SyncRoot, so it does not exclude the other methods,
-            // which lock on SyncRoot.
-            lock( m_CompleteRoomsList )
+            lock( m_CompleteRoomsList.SyncRoot )
             {
-                myEnumerator = m_CompleteRoomsList.GetEnumerator();
+                IDictionaryEnumerator myEnumerator = m_CompleteRoomsList.GetEnumerator();
                 while( myEnumerator.MoveNext() )
                   ((ChatSrv.chatRoom)myEnumerator.Value).gcConnections();
 

@@ -21,7 +21,7 @@ namespace ChatSrv
         private bool isSpawned = false;
         private bool roomMaySpawn = true;
         private bool userCreated = false;
-        private stringFilter sFilter = null;
+        private stringFilter sFilter = new stringFilter("");
         private int maxUsers= 25;
         int currentUsers = 0;
 
@@ -165,12 +165,15 @@ namespace ChatSrv
         public bool leaveRoom(chatUser user)
         //bool = true is success, bool = false if fail
         {
-            if (currentUsers > 0) 
+            lock(chatUserTable.SyncRoot) 
             {
-                Interlocked.Decrement(ref currentUsers);
-                chatUserTable.Remove(user.ClientKey);
-                return true;
-            } else return false;
+                if (chatUserTable.ContainsKey(user.ClientKey)) 
+                {
+                    Interlocked.Decrement(ref currentUsers);
+                    chatUserTable.Remove(user.ClientKey);
+                    return true;
+                } else return false;
+            }
         }
 
         //shows if a user is in this room
