@@ -60,8 +60,8 @@ public class RawClient : IDisposable
         get { lock (received) return received.ToString(); }
     }
 
-    /// <summary>Sends, then waits a little: the admin protocol has no framing, so each message
-    /// must arrive in a read of its own.</summary>
+    /// <summary>Sends, then waits a little, so that the server has acted on it before the next
+    /// step.</summary>
     public void Send(string msg)
     {
         byte[] data = Encoding.ASCII.GetBytes(msg);

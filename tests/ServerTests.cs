@@ -136,6 +136,13 @@ public class ServerTests
             Assert.Contains("c=\"PGarden\" s=\"PGarden\" maySpawn=\"True\" isSpawned=\"False\" max=\"100\"", admin.Ask("<admin type=\"100\" id=\"P1\"/>"));
             Assert.Equal("<admin type=\"101\" r=\"Nowhere\"></admin>", admin.Ask("<admin type=\"101\" id=\"P1\" room=\"Nowhere\"/>"));
             Assert.Equal("<admin type=\"100\"></admin>", admin.Ask("<admin type=\"100\" id=\"Nobody\"/>"));
+
+            // a command split over two reads, and two commands in one read
+            string split = Room("PSplit", 25, "");
+            admin.Send(split.Substring(0, 40));
+            admin.Send(split.Substring(40) + "<admin type=\"101\" id=\"P1\" room=\"PSplit\"/><admin type=\"100\" id=\"P1\"/>");
+            Assert.True(admin.WaitFor("c=\"PSplit\""));
+            Assert.Contains("<admin type=\"101\" r=\"PSplit\"></admin>", admin.Text);
         }
     }
 

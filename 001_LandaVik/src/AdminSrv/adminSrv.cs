@@ -40,8 +40,9 @@ namespace AdminSrv
 				m_mainSocket.Listen(4);
 				m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
 			}
-			catch(SocketException)
+			catch(SocketException e)
 			{
+				TraceWrapper.TraceError("startConnect: " + e.Message);
 			}
 		}
 		
@@ -66,6 +67,8 @@ namespace AdminSrv
 			}
 			catch(SocketException)
 			{
+				// this connection failed; the listener goes on accepting
+				m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
 			}
 		}
 		
@@ -84,6 +87,9 @@ namespace AdminSrv
 			catch(SocketException)
 			{
 			}
+			catch(ObjectDisposedException)
+			{
+			}
 		}
 		
 		//========================================================================
@@ -93,9 +99,16 @@ namespace AdminSrv
 			try
 			{
 				int iRx  = theSockId.ThisSocket.EndReceive (asyn);
-				System.String szData = System.Text.Encoding.ASCII.GetString(theSockId.DataBuffer, 0, iRx);
-				if (szData.Length == 0)
+				if (iRx == 0)
+				{
+					theSockId.EndConnections();
 					return;
+				}
+				// One read may hold part of a command, or several: each whole command is handled
+				// in turn, and a part waits in Received for the rest.
+				theSockId.Received += System.Text.Encoding.ASCII.GetString(theSockId.DataBuffer, 0, iRx);
+				System.String szData;
+				while ((szData = theSockId.nextCommand()).Length > 0)
 				try
 				{
 					XmlDocument xDoc = new XmlDocument();
@@ -271,8 +284,9 @@ namespace AdminSrv
 						}
 					}
 				}
-				catch (Exception )
+				catch (Exception e)
 				{
+					TraceWrapper.TraceError("OnDataReceived: " + e.Message);
 				}
 				WaitForData(theSockId);
 			}
@@ -507,7 +521,7 @@ namespace AdminSrv
         //### BROADCAST MESSSAGE ### [8]
         public void BroadcastMessage(adminUser user, string msg)
         {
-            myChatServer.SendMsg(msg, user.ClientKey);
+            myChatServer.SendMsg(formatAdminChatMessage(msg) + '\0', user.ClientKey);
         }
 
         //### CREATE NEW CHATROOM ### [4]
@@ -540,6 +554,7 @@ namespace AdminSrv
         private Socket thisSocket;
         private string clientKey = null;
         private byte[] dataBuffer = new Byte[1024]; 
+        private string received = "";
     
         
         public adminUser(Socket s, string k)
@@ -566,10 +581,45 @@ namespace AdminSrv
             set { dataBuffer = value; }
         }
 
+        //what has been received and not yet handled
+        public string Received
+        {
+            get { return received; }
+            set { received = value; }
+        }
+
         public void EndConnections()
         {
             if (thisSocket != null)
                 thisSocket.Close();
+        }
+
+        //takes the first whole command (one XML element) out of Received; "" while there is none
+        public string nextCommand()
+        {
+            received = nextElement(received, out string command);
+            return command;
+        }
+
+        //splits the first whole XML element off text and returns the rest; element is "" while
+        //text holds none yet. What comes before a later "<admin" can't be a command and is dropped.
+        public static string nextElement(string text, out string element)
+        {
+            for (int end = text.IndexOf('>') + 1; end > 0; end = text.IndexOf('>', end) + 1)
+            {
+                try
+                {
+                    new XmlDocument().LoadXml(text.Substring(0, end));
+                    element = text.Substring(0, end);
+                    return text.Substring(end);
+                }
+                catch (XmlException)
+                {
+                }
+            }
+            element = "";
+            int next = (text.Length < 2) ? -1 : text.IndexOf("<admin", 1);
+            return (next < 0) ? text : nextElement(text.Substring(next), out element);
         }
     }
 }

@@ -63,6 +63,8 @@ namespace ChatSrv
             }
             catch (SocketException)
             {
+                // this connection failed; the listener goes on accepting
+                m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
             }
         }
 

@@ -91,6 +91,8 @@ namespace FlashServer
             }
             catch (SocketException)
             {
+                // this connection failed; the listener goes on accepting
+                m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
             }
         }
 
