@@ -11,9 +11,9 @@ namespace Jalvemex.Flash.SocketServerConsole
             myServerSpawner.OnStart();
             Console.WriteLine("Please enter q to quit");
             string cmd = Console.ReadLine();
-            // Only an exact lowercase "q" stops the server; any other input lets Main return
-            // without calling OnStop.
-            if (cmd.Equals("q"))
+            // Only an exact lowercase "q", or the end of standard input, stops the server; any
+            // other input lets Main return without calling OnStop.
+            if (cmd == null || cmd.Equals("q"))
                 myServerSpawner.OnStop();
         }
     }
