@@ -75,7 +75,9 @@ namespace AdminTool
 
 					//Start up our socket and ip/port
 						
-					//Create the socket
+					//Create the socket, closing the one it replaces
+					if (m_clientSocket != null)
+						m_clientSocket.Close();
 					m_clientSocket = new Socket(AddressFamily.InterNetwork,
 						SocketType.Stream,ProtocolType.Tcp);
 
@@ -123,13 +125,14 @@ namespace AdminTool
 				if (m_clientSocket.Connected)
 				{
 
-					sendMyId(); 
 					// Create data packets
 					rcvSocPkt = new adminPacket(RCVBUFFERBYTES);
 					rcvSocPkt.thisSocket = m_clientSocket;
 
 					sndSocPkt = new adminPacket(SENDBUFFERBYTES);
 					sndSocPkt.thisSocket = m_clientSocket;
+
+					sendMyId(); 
 
 					// Waiting for data
 					WaitForData();
@@ -187,11 +190,13 @@ namespace AdminTool
 				
 			if (refreshEnabled)
 			{
-				// Create Events
+				// Create Events, once however often the timers start
+				roomListTimer.Elapsed -= new ElapsedEventHandler(getRoomList);
 				roomListTimer.Elapsed += new ElapsedEventHandler(getRoomList);
 				roomListTimer.Interval = TimerFrequency;
 				roomListTimer.Start();
 
+				eventUserListTimer.Elapsed -= new ElapsedEventHandler(geteventUserList);
 				eventUserListTimer.Elapsed += new ElapsedEventHandler(geteventUserList);
 				eventUserListTimer.Interval = TimerFrequency;
 				eventUserListTimer.Start();
@@ -216,12 +221,15 @@ namespace AdminTool
 			{
 				roomListTimer.Stop();
 				roomListTimer.Close();
+				// a later connect starts the timers again
+				roomListTimer = new System.Timers.Timer();
 			}
 
 			if (eventUserListTimer != null)
 			{
 				eventUserListTimer.Stop();
 				eventUserListTimer.Close();
+				eventUserListTimer = new System.Timers.Timer();
 			}
 
 			if (m_clientSocket != null)
@@ -257,7 +265,12 @@ namespace AdminTool
 			try
 			{
 				adminPacket theSockId = (adminPacket)asyn.AsyncState;
-				theSockId.thisSocket.EndReceive(asyn);
+				if (theSockId.thisSocket.EndReceive(asyn) == 0)
+				{
+					// the server closed the connection: the next request connects again
+					theSockId.thisSocket.Close();
+					return;
+				}
 				string messageType = m_MessageFactory.getMessageType(theSockId.dataBuffer);
 				// The window's lists are filled on the window's own thread.
 

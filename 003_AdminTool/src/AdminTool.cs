@@ -173,18 +173,19 @@ namespace AdminTool
 			get{return m_RoomMonitor;}	
 		}
 		/// <summary>
-		/// Issues a GET to the configured address with every "%n" replaced by the user name; the
-		/// name is inserted without URL encoding and any failure is swallowed.
+		/// Issues a GET to the configured address with every "%n" replaced by the URL-encoded user
+		/// name; a failure is shown in an error box.
 		/// </summary>
 		public void sendBanWebService(string name)
 		{
 			WebClient webClient = new WebClient();
 			try
 			{
-				webClient.DownloadData(banURL.Replace( "%n", name));
+				webClient.DownloadData(banURL.Replace( "%n", Uri.EscapeDataString(name)));
 			}
 			catch(Exception ee)
 			{
+				System.Windows.Forms.MessageBox.Show("The ban web service could not be called: " + ee.Message, "Error");
 			}
 		}
 		/// <summary>
@@ -196,7 +197,7 @@ namespace AdminTool
 			WebClient webClient = new WebClient();
 			try
 			{
-				webClient.DownloadData(kickURL.Replace( "%n", name));
+				webClient.DownloadData(kickURL.Replace( "%n", Uri.EscapeDataString(name)));
 			}
 			catch(Exception ee)
 			{
@@ -207,7 +208,7 @@ namespace AdminTool
 			WebClient webClient = new WebClient();
 			try
 			{
-				webClient.DownloadData(warnURL.Replace( "%n", name));
+				webClient.DownloadData(warnURL.Replace( "%n", Uri.EscapeDataString(name)));
 			}
 			catch(Exception ee)
 			{
@@ -217,7 +218,7 @@ namespace AdminTool
 		
 		/// <summary>
 		/// Posts the raw UTF-8 name as the request body to banURL; ContentLength must be set before
-		/// the request stream is opened.
+		/// the request stream is opened. A failure is shown in an error box.
 		/// </summary>
 		public void callBanWebService(string name)
 		
@@ -245,8 +246,9 @@ namespace AdminTool
 				post.Close();
 				response.Close();
 			}
-			catch
+			catch(Exception ee)
 			{
+				System.Windows.Forms.MessageBox.Show("The ban web service could not be called: " + ee.Message, "Error");
 			}
 		}
 	

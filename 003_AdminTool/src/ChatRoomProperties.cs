@@ -89,7 +89,9 @@ namespace AdminTool
 				}
 
 				// NumericUpDown throws ArgumentOutOfRangeException when the value lies outside its
-				// Minimum and Maximum, which are not set in InitializeComponent.
+				// Minimum and Maximum, which are not set in InitializeComponent; a larger room
+				// raises the Maximum.
+				maxUsersNumeric.Maximum = Math.Max(maxUsersNumeric.Maximum, val.MaxUsers);
 				maxUsersNumeric.Value = val.MaxUsers;
 				string sFilterList = val.SFilter.ToString();
 				string[] sFilterWords = sFilterList.Split(',');
@@ -427,8 +429,12 @@ namespace AdminTool
 
 
 
-                    // Send the new room info to the server
-                    myParent.m_CurrentUser.M_Client.createNewRoom(newRoom);
+                    // Send the new room info to the server, unless a room has its key (the
+                    // time-zone code and the name) already
+                    if (containsChatRoom(newRoom.ClientKey))
+                        myParent.m_CurrentUser.M_Client.createNewRoom(newRoom);
+                    else
+                        MessageBox.Show("You may not create a new chat room with the same name as another existing chatroom");
                 } else
                     MessageBox.Show("You may not create a new chat room with the same name as another existing chatroom");
 			}

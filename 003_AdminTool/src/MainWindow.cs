@@ -1227,7 +1227,8 @@ namespace AdminTool
 				count = count < myChatRooms.Length ? count : myChatRooms.Length;
 				linkLabel_ChatUsers.Text = "Users for Room: " + ConstructDisplayRoomName(myChatRooms[count]);
 
-				if ( selectedChatRoom != -1 )
+				// A refreshed list may be shorter than the row remembered from before.
+				if ( selectedChatRoom != -1 && selectedChatRoom < listView_ChatRooms.Items.Count )
 				{
 					listView_ChatRooms.Items[selectedChatRoom].BackColor = System.Drawing.Color.White;
 					listView_ChatRooms.Items[selectedChatRoom].ForeColor = System.Drawing.Color.Black;
@@ -1264,6 +1265,9 @@ namespace AdminTool
 
 		private void linkLabel_EventUsers_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
+			// Nothing to refresh before Connect.
+			if ( myParent.m_CurrentUser == null )
+				return;
 			myParent.m_CurrentUser.M_Client.requestEventUserList();
 		}
 
@@ -1290,6 +1294,9 @@ namespace AdminTool
 
 		private void linkLabel_Room_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
+			// Nothing to refresh before Connect.
+			if ( myParent.m_CurrentUser == null )
+				return;
 			myParent.m_CurrentUser.M_Client.requestRoomList();
 		}
 
@@ -1353,6 +1360,9 @@ namespace AdminTool
 
 			if ( (tokenArray != null) && (IsValidIPAddress(tokenArray[0].ToString().Trim())) )
 			{
+				if ( AutoRefresh_CheckBox.Checked && !IsValidFrequency() )
+					return;
+
 				// Clean up our old user if any were leftover
 				if ( myParent.m_CurrentUser != null )
 					myParent.m_CurrentUser.M_Client.DestroyResources();
@@ -1397,6 +1407,18 @@ namespace AdminTool
 				MessageBox.Show("Please select an ip address before connecting.","Error");
 		}
 
+		/// <summary>
+		/// The refresh frequency must be a whole number; an error box says so otherwise.
+		/// </summary>
+		private bool IsValidFrequency()
+		{
+			uint frequency;
+			if ( UInt32.TryParse(frequencyTextBox.Text, out frequency) )
+				return true;
+			MessageBox.Show("Please enter a whole number for the refresh frequency.", "Error");
+			return false;
+		}
+
 		public bool IsValidIPAddress(string ipAddr)
 		{
 			string pattern = @"^(?:25[0-5]|2[0-4]\d|[01]?\d?\d)"+
@@ -1424,11 +1446,14 @@ namespace AdminTool
 
 		/// <summary>
 		/// Timers are paused first so they restart with the new frequency. They restart only if
-		/// auto refresh is checked. This handler uses m_CurrentUser, which is set only after
-		/// Connect.
+		/// auto refresh is checked. Before Connect there is no client, and the settings are taken
+		/// at Connect.
 		/// </summary>
 		private void Button_AutoRefreshApply_Click(object sender, System.EventArgs e)
 		{
+			if ( myParent.m_CurrentUser == null || !IsValidFrequency() )
+				return;
+
 			myParent.m_CurrentUser.M_Client.PauseTimers();
 
 			// Uses the same seconds and minutes to milliseconds conversion as the Connect handler.

@@ -60,16 +60,16 @@ namespace AdminTool
         {
             try
             {
-                // create the socket
+                // create the socket, closing the one it replaces
+                if (m_clientSocket != null)
+                    m_clientSocket.Close();
                 m_clientSocket = new Socket(AddressFamily.InterNetwork,
                                             SocketType.Stream,
                                             ProtocolType.Tcp);
 
                 IPAddress ipAddress = IPAddress.Parse(adminServerIP);
 
-                // ToInt16 throws for ports above 32767, and that exception is not a
-                // SocketException so it is not caught here.
-                int iPortNo = System.Convert.ToInt16(adminServerPort);
+                int iPortNo = System.Convert.ToInt32(adminServerPort);
                 IPEndPoint ipEnd = new IPEndPoint(ipAddress, iPortNo);
                 // connect to remote server
                 allDone.Reset();
@@ -205,7 +205,6 @@ namespace AdminTool
                 {
                     m_pfnCallBack = new AsyncCallback(OnDataReceived);
                 }
-                // Clearing first lets the parser see a zero-filled tail after a short read.
                 Array.Clear(rcvSocPkt.dataBuffer, 0, rcvSocPkt.dataBuffer.Length);
                 m_result = m_clientSocket.BeginReceive(rcvSocPkt.dataBuffer, 0, rcvSocPkt.dataBuffer.Length, SocketFlags.None, m_pfnCallBack, rcvSocPkt);
             }
@@ -224,8 +223,11 @@ namespace AdminTool
             try
             {
                 adminPacket theSockId = (adminPacket) asyn.AsyncState;
-                theSockId.thisSocket.EndReceive(asyn);
-                string response = System.Text.Encoding.ASCII.GetString(theSockId.dataBuffer, 0, theSockId.dataBuffer.Length);
+                int iRx = theSockId.thisSocket.EndReceive(asyn);
+                // Zero bytes: the server closed the connection, and there is nothing more to read.
+                if (iRx == 0)
+                    return;
+                string response = System.Text.Encoding.ASCII.GetString(theSockId.dataBuffer, 0, iRx);
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
                 // Position 0 is excluded, so the root must be preceded by at least one character.
@@ -240,19 +242,23 @@ namespace AdminTool
                             string uName = xmlDoc.FirstChild.Attributes["user"].Value.ToString();
                             string msg = xmlDoc.FirstChild.Attributes["msg"].Value.ToString();
                             string currDate = System.DateTime.Now.ToShortTimeString();
-                            myWindow.messagesRichTextBox.SelectionColor = Color.Red;
-                            myWindow.messagesRichTextBox.AppendText(uName);
-                            myWindow.messagesRichTextBox.AppendText("::");
-                            myWindow.messagesRichTextBox.SelectionColor = Color.Blue;
-                            myWindow.messagesRichTextBox.AppendText(currDate);
-                            myWindow.messagesRichTextBox.AppendText(":: ");
-                            myWindow.messagesRichTextBox.SelectionColor = Color.Black;
-                            myWindow.messagesRichTextBox.AppendText(msg);
-                            myWindow.messagesRichTextBox.AppendText("\r\n");
-                            myWindow.messagesRichTextBox.BringToFront();
-                            myWindow.messagesRichTextBox.Select();
-                            myWindow.messagesRichTextBox.SelectionStart = myWindow.messagesRichTextBox.Text.Length;
-                            myWindow.messagesRichTextBox.ScrollToCaret();
+                            // The window's text box is written on the window's own thread.
+                            myWindow.Invoke((MethodInvoker)delegate
+                            {
+                                myWindow.messagesRichTextBox.SelectionColor = Color.Red;
+                                myWindow.messagesRichTextBox.AppendText(uName);
+                                myWindow.messagesRichTextBox.AppendText("::");
+                                myWindow.messagesRichTextBox.SelectionColor = Color.Blue;
+                                myWindow.messagesRichTextBox.AppendText(currDate);
+                                myWindow.messagesRichTextBox.AppendText(":: ");
+                                myWindow.messagesRichTextBox.SelectionColor = Color.Black;
+                                myWindow.messagesRichTextBox.AppendText(msg);
+                                myWindow.messagesRichTextBox.AppendText("\r\n");
+                                myWindow.messagesRichTextBox.BringToFront();
+                                myWindow.messagesRichTextBox.Select();
+                                myWindow.messagesRichTextBox.SelectionStart = myWindow.messagesRichTextBox.Text.Length;
+                                myWindow.messagesRichTextBox.ScrollToCaret();
+                            });
                         }
                     }
                     catch

@@ -26,8 +26,8 @@ namespace AdminTool
 		private System.Windows.Forms.TextBox textBox_UserName;
 		private System.Windows.Forms.Label label_SendMessage;
 		/// <summary>
-		/// Set only by the constructor that takes selected text; that constructor leaves the user
-		/// unset, which Load and every button read.
+		/// Set only by the constructor that takes selected text, the selected user's key; that
+		/// constructor makes the user from it, which Load and every button read.
 		/// </summary>
 		string preSelectedText = "";
 		/// <summary>
@@ -40,6 +40,8 @@ namespace AdminTool
 			isWarningMessage = warningMessage;
 			myParent = parent;
 			preSelectedText = selectedText;
+			myUser = new FlashServer.UserConnection();
+			myUser.ClientKey = selectedText;
 			InitializeComponent();
 		}
 		
@@ -296,19 +298,23 @@ namespace AdminTool
 			string strDateTime = dtNow.ToString("MM.dd.yyyy-HH.mm.ss");
 
 			// Logs the client key when the user name is empty, so each line names the user
-			// somehow; a null user name throws here.
-			if( myUser.UserName.Equals(string.Empty))
+			// somehow; a null user name throws here, and the file is closed all the same.
+			try
 			{
-				sw.WriteLine(strDateTime+" "+myUser.ClientKey );
+				if( myUser.UserName.Equals(string.Empty))
+				{
+					sw.WriteLine(strDateTime+" "+myUser.ClientKey );
+				}
+				else
+				{
+					sw.WriteLine(strDateTime+" "+myUser.UserName );
+				}
 			}
-			else
+			finally
 			{
-				sw.WriteLine(strDateTime+" "+myUser.UserName );
+				sw.Close();
+				fs.Close();
 			}
-
-
-			sw.Close();
-			fs.Close();
 			// Sends the same message text that was checked for XML characters above.
 			myParent.m_CurrentUser.M_Client.createEventUserBan(myUser.ClientKey
 							    , textBox_AdminMessge.Text);		

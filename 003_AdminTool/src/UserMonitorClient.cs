@@ -22,6 +22,8 @@ namespace AdminTool
         private string m_ProducerID = ""; 
         UserMonitor myWindow;
         string m_UserName = "";
+        // what has been received and not yet shown
+        string m_Received = "";
 
 
 		public UserMonitorClient(string ip, string port, AdminToolManager manager, string name, UserMonitor window)
@@ -45,12 +47,14 @@ namespace AdminTool
 		{
 			try
 			{
-				// Create the socket instance
+				// Create the socket instance, closing the one it replaces
+				if (m_clientSocket != null)
+					m_clientSocket.Close();
 				m_clientSocket = new Socket ( AddressFamily.InterNetwork, SocketType.Stream,ProtocolType.Tcp );
 
 				// Cet the remote IP address
 				IPAddress ip = IPAddress.Parse (adminServerIP);
-				int iPortNo = System.Convert.ToInt16 (adminServerPort);
+				int iPortNo = System.Convert.ToInt32 (adminServerPort);
 				// Create the end point 
 				IPEndPoint ipEnd = new IPEndPoint ( ip,iPortNo);
 				// Connect to the remote host
@@ -67,7 +71,15 @@ namespace AdminTool
 		public void onJalbebexConnect(IAsyncResult asyn)
 		{
 			Socket s = (Socket)asyn.AsyncState;
-			s.EndConnect(asyn);
+			try
+			{
+				s.EndConnect(asyn);
+			}
+			catch(SocketException)
+			{
+				MessageBox.Show("Unable To Connect - Please make sure you are using the correct server address and the server is up and running.", "Error");
+				return;
+			}
 			if(m_clientSocket.Connected)
 			{
 				createMonitorUserRequest();
@@ -111,13 +123,21 @@ namespace AdminTool
 			{
 				adminPacket theSockId = (adminPacket)asyn.AsyncState ;
 				int iRx  = theSockId.thisSocket.EndReceive (asyn);
+				// Zero bytes: the server closed the connection
+				if (iRx == 0)
+					return;
 
-				string receivedMessage = System.Text.Encoding.ASCII.GetString(theSockId.dataBuffer,0,iRx);
-                
-                XmlDocument doc = new XmlDocument();		
-		        doc.LoadXml(receivedMessage);
+				// A read may hold part of a message or several; each whole one is shown
+				m_Received += System.Text.Encoding.ASCII.GetString(theSockId.dataBuffer,0,iRx);
+				string receivedMessage;
+				while ((receivedMessage = AdminSrv.adminUser.nextElement(ref m_Received)).Length > 0)
+				{
+					XmlDocument doc = new XmlDocument();		
+					doc.LoadXml(receivedMessage);
 
-                myWindow.userMessageListBox.Items.Add(doc.FirstChild.Attributes["msg"].Value.ToString());
+					// The list box is filled on the window's own thread
+					myWindow.Invoke((MethodInvoker)delegate { myWindow.userMessageListBox.Items.Add(doc.FirstChild.Attributes["msg"].Value.ToString()); });
+				}
 				// Continue the waiting for data on the Socket
 				WaitForData();
 			}
@@ -325,13 +345,17 @@ namespace AdminTool
 			{
 				// Close the socket if it is still open
 				m_clientSocket.Shutdown(SocketShutdown.Both);
-				m_clientSocket.Close();
 			}
 			catch(SocketException se)
 			{
 				string str;
 				str = "\nConnection failed, is the server running?\n" + se.Message ;
 				MessageBox.Show(str);
+			}
+			finally
+			{
+				// closed whether or not the shutdown worked
+				m_clientSocket.Close();
 			}
         }
         public class adminPacket

@@ -597,29 +597,31 @@ namespace AdminSrv
         //takes the first whole command (one XML element) out of Received; "" while there is none
         public string nextCommand()
         {
-            received = nextElement(received, out string command);
-            return command;
+            return nextElement(ref received);
         }
 
-        //splits the first whole XML element off text and returns the rest; element is "" while
-        //text holds none yet. What comes before a later "<admin" can't be a command and is dropped.
-        public static string nextElement(string text, out string element)
+        //takes the first whole XML element out of text; "" while text holds none yet. What comes
+        //before a later "<admin" can't be a command and is dropped.
+        public static string nextElement(ref string text)
         {
             for (int end = text.IndexOf('>') + 1; end > 0; end = text.IndexOf('>', end) + 1)
             {
                 try
                 {
                     new XmlDocument().LoadXml(text.Substring(0, end));
-                    element = text.Substring(0, end);
-                    return text.Substring(end);
+                    string element = text.Substring(0, end);
+                    text = text.Substring(end);
+                    return element;
                 }
                 catch (XmlException)
                 {
                 }
             }
-            element = "";
             int next = (text.Length < 2) ? -1 : text.IndexOf("<admin", 1);
-            return (next < 0) ? text : nextElement(text.Substring(next), out element);
+            if (next < 0)
+                return "";
+            text = text.Substring(next);
+            return nextElement(ref text);
         }
     }
 }
