@@ -392,7 +392,6 @@ public class AdminToolTests : IDisposable
             }
             finally
             {
-                client.DisconnectFromSocketServer();
                 window.Close();
             }
         }
