@@ -189,8 +189,8 @@ namespace AdminTool
 			}
 		}
 		/// <summary>
-		/// Same as the ban call but uses kickURL, which starts empty here, so the request fails
-		/// silently unless it is set elsewhere.
+		/// Like the ban call (the name URL-encoded) but uses kickURL, which starts empty here, so
+		/// the request fails, silently, unless it is set elsewhere.
 		/// </summary>
 		public void sendKickWebService(string name)
 		{
