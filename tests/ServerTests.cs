@@ -34,7 +34,7 @@ public class ServerTests
     public void ConsoleStartsTheThreeListenersAndStopsOnQ()
     {
         string exe = new Uri(typeof(SocketServer).Assembly.CodeBase).LocalPath
-            .Replace("/tests/bin/", "/002_JalvemexFlashSocketServerConsole/bin/").Replace("LandaVik.dll", "SocketServerConsole.exe");
+            .Replace("/tests/bin/", "/SocketServerConsole/bin/").Replace("LandaVik.dll", "SocketServerConsole.exe");
         ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
         using (Process console = Process.Start(start))
         {
