@@ -370,7 +370,7 @@ namespace AdminSrv
             myEventServer.removeUser(clientKey, producer);
         }
 
-        //### RETURN EVENT PRODUCERS USER TABLE ### [3]
+        //### RETURN EVENT PRODUCERS USER TABLE ###
         public void returnEventProducersUserList(adminUser user)
         {
             UserConnection[] connections = myEventServer.getProducersUserList(user.ClientKey);
@@ -457,7 +457,7 @@ namespace AdminSrv
             myChatServer.removeUser(clientKey, roomName, producer);
         }
 
-        //### RETURN CHAT ROOM USER TABLE ### [2]
+        //### RETURN CHAT ROOM USER TABLE ###
         public void returnChatRoomUsersList(adminUser user, string roomName)
         {
             chatUser[] chatusers = myChatServer.getRoomUsersList(user.ClientKey, roomName);
@@ -479,7 +479,7 @@ namespace AdminSrv
                 m_pfnCallBack2, workerSocket);
         }
 
-        //### RETURN CHAT ROOM LIST ### [1]
+        //### RETURN CHAT ROOM LIST ###
         public void returnChatRoomsList(adminUser user)
         {
             chatRoom[] chatrooms = myChatServer.getRoomList(user.ClientKey);
@@ -506,25 +506,25 @@ namespace AdminSrv
             return myChatServer.lookupUser(name, producerId);
         }
         
-        //### PLACE WATCH ON USER ### [6]
+        //### PLACE WATCH ON USER ###
         public void placeWatchOnUser(adminUser user, string name)
         {
             myChatServer.placeWatchOnUser(user, lookupChatUser(name, user.ClientKey));
         }
 
-        //### TOGGLE USER CAN CHAT ### [7]
+        //### TOGGLE USER CAN CHAT ###
         public void toggleUserCanChat(adminUser user, string name)
         {
             myChatServer.toggleUserCanChat(lookupChatUser(name, user.ClientKey));
         }
         
-        //### BROADCAST MESSSAGE ### [8]
+        //### BROADCAST MESSSAGE ###
         public void BroadcastMessage(adminUser user, string msg)
         {
             myChatServer.SendMsg(formatAdminChatMessage(msg) + '\0', user.ClientKey);
         }
 
-        //### CREATE NEW CHATROOM ### [4]
+        //### CREATE NEW CHATROOM ###
         public void createChatRoom(chatRoom newRoom, string producer)
         {
             myChatServer.createChatRoom(newRoom, producer);
@@ -536,7 +536,7 @@ namespace AdminSrv
             myChatServer.createChatRoom(name, type, maxusers, roomsSpawn, sFilter);
         }
 
-        //### MODIFY CHATROOM ### [5]
+        //### MODIFY CHATROOM ###
         public void modifyChatRoom(chatRoom newRoom, string producer)
         {
             myChatServer.modifyRoom(newRoom, producer);
