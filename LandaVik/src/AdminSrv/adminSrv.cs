@@ -122,7 +122,6 @@ namespace AdminSrv
 							string roomName = "";
 							string user = "";
 							string msg = "";
-							string userId = "";
                             switch (msgType)
                             {
                                 case "000":
@@ -306,7 +305,7 @@ namespace AdminSrv
 			Socket workerSocket = (Socket)asyn.AsyncState;
 			try
 			{
-				int iSent  = workerSocket.EndSend(asyn);
+				workerSocket.EndSend(asyn);
 			}
 			catch
 			{
@@ -328,41 +327,33 @@ namespace AdminSrv
         
         private string formatAdminEventKickMessage(string msg)
         {
-            string temp = "<admin type =\"70707070\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<admin type =\"70707070\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
         
         private string formatAdminEventBanMessage(string msg)
         {
-            string temp = "<admin type =\"71717171\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<admin type =\"71717171\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
 
         
         private string formatAdminEventWarning(string msg)
         {
-            string temp;
-            temp = "<admin type =\"60606060\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<admin type =\"60606060\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
         
         private string formatAdminEventMessage(string msg)
         {
-            string temp;
-            temp = "<admin type =\"50505050\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<admin type =\"50505050\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
 	    
 	    private string formatAdminChatKickMessage(string msg)
         {
-            string temp = "<chat type =\"80808080\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<chat type =\"80808080\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
 
 	    private string formatAdminChatBanMessage(string msg)
         {
-            string temp = "<chat type =\"81818181\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<chat type =\"81818181\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
         
         public void kickUser(string clientKey, string producer)
@@ -387,24 +378,19 @@ namespace AdminSrv
             {
                 m_pfnCallBack2 = new AsyncCallback (onDataSent);
             }
-            Socket workerSocket = user.ThisSocket;
             user.ThisSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None, 
-                m_pfnCallBack2, workerSocket);
+                m_pfnCallBack2, user.ThisSocket);
         }
 	    
         
 	    private string formatAdminChatMessage(string msg)
         {
-            string temp;
-            temp = "<chat type =\"50505050\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<chat type =\"50505050\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
         
         private string formatAdminChatWarning(string msg)
         {
-            string temp;
-            temp = "<chat type =\"60606060\" msg=\"" + msg + "\" user=\"Administrator\"/>";
-            return temp;
+            return "<chat type =\"60606060\" msg=\"" + msg + "\" user=\"Administrator\"/>";
         }
         
         public void sendChatServerMsg(string msg, string producer)
@@ -474,9 +460,8 @@ namespace AdminSrv
             {
                 m_pfnCallBack2 = new AsyncCallback (onDataSent);
             }
-            Socket workerSocket = user.ThisSocket;
             user.ThisSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None,
-                m_pfnCallBack2, workerSocket);
+                m_pfnCallBack2, user.ThisSocket);
         }
 
         //### RETURN CHAT ROOM LIST ###
@@ -496,9 +481,8 @@ namespace AdminSrv
             {
                 m_pfnCallBack2 = new AsyncCallback (onDataSent);
             }
-            Socket workerSocket = user.ThisSocket;
             user.ThisSocket.BeginSend(byData, 0, byData.Length, SocketFlags.None,
-                m_pfnCallBack2, workerSocket);
+                m_pfnCallBack2, user.ThisSocket);
         }
         
         public chatUser lookupChatUser(string name, string producerId)

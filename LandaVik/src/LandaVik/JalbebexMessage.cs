@@ -380,7 +380,6 @@ namespace LandaVik
             int i1 = 0;
             int i = hOffset;
             int t = i;
-            int length = 0;
             string s1 = "";
 
             // Increment the pointer 2 to point at the trigger id.
@@ -524,12 +523,9 @@ namespace LandaVik
         /// <param name="buff"></param>
         private int setupLoginResponse2(byte[] buff)
         {
-            int i2 = 0;
             int i = 16;
             int t = i;
             t += 2;
-            int length = 0;
-            string str = "";
             string[] strA = new string[8];
 
             loginResponseMessage = "<message type=\"301\"><info app=\"";
@@ -555,12 +551,9 @@ namespace LandaVik
         /// <param name="buff"></param>
         private int setupSceneChangeTrigger(byte[] buff)
         {
-            int i2 = 0;
             int i = 16;
             int t = i;
             t += 2;
-            int length = 0;
-            string str = "";
             string[] strA = new string[7];
 
             // Get all the info
@@ -613,12 +606,8 @@ namespace LandaVik
         private int setupPollTrigger(byte[] buff, int fromReveal)
         {
             Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
             int i = setupGenericContent(buff, 16 + fromReveal);
             string[] strA = new string[2];
-            int i2 = 0;
 
             // setup question 'text'
             i = readValuesToStrings("s1", buff, i, strA);
@@ -689,12 +678,8 @@ namespace LandaVik
         private int setupQuestionTrigger(byte[] buff, int fromReveal)
         {
             Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
             int i = setupGenericContent(buff, 16 + fromReveal);
             string[] strA = new string[13];
-            int i2 = 0;
 
             // setup question 'text'
             i = readValuesToStrings("s44444111ssss", buff, i, strA);
@@ -759,12 +744,8 @@ namespace LandaVik
         private int setupPollResultsTrigger(byte[] buff, int revealOffset)
         {
             Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
             int i = setupPollTrigger(buff,(2+revealOffset));
             string[] strA = new string[1];
-            int i2 = 0;
 
             // setup question 'text'
             t_Data.Fields = null;
@@ -791,11 +772,7 @@ namespace LandaVik
             int numAns = 0;
             int numSpecialUsers = 0;
             Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
             int i = setupGenericContent(buff, 16);
-            int i2 = 0;
             string[] strA = new string[3];
 
             i = readValuesToStrings("111", buff, i, strA);
@@ -842,9 +819,6 @@ namespace LandaVik
         private int setupDelayedTriviaTrigger(byte[] buff)
         {
             Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
 
             int i = setupQuestionTrigger(buff, 2);
 
@@ -863,9 +837,6 @@ namespace LandaVik
         private int setupDelayedPollTrigger(byte[] buff)
         {
             Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
 
             int i = setupPollResultsTrigger(buff, 2);
 
@@ -883,12 +854,7 @@ namespace LandaVik
         /// <param name="buff"></param>
         private int setupActiveImageTrigger(byte[] buff)
         {
-            Field cField = null;
-            string str2 = "";
-            int length = 0;
-            string str = "";
             int i = setupGenericContent(buff, 16);
-            int i2 = 0;
 
             return i;
         }
@@ -898,8 +864,6 @@ namespace LandaVik
         private void decodeTrigger(byte[] buff)
         {
             int i = 16;
-            int length = 0;
-            string str = "";
             int i2 = 0;
 
             // Get the message index
@@ -1012,8 +976,6 @@ namespace LandaVik
         public string getItemID()
         {
             int hOffset = 16;
-            int length = 0;
-            string str = "";
             int i2 = 0;
             byte[] buff = jalbebexBufferIn;
 
