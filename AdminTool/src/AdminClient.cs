@@ -105,8 +105,7 @@ namespace AdminTool
 			}
 			catch (SocketException se)
 			{
-				string str = "\nConnection failed, is the server running?\n" + se.Message;
-				MessageBox.Show(str);
+				MessageBox.Show("\nConnection failed, is the server running?\n" + se.Message);
 			}
 
 		}

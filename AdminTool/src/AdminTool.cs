@@ -39,11 +39,11 @@ namespace AdminTool
 		{
 			// AppSettings returns null for a missing key, so any of these defaults may be null
 			// until set elsewhere.
-			defaultChatWarningMessage = (string) System.Configuration.ConfigurationSettings.AppSettings["DefaultChatWarningMessage"];
-			defaultChatKickMessage    = (string) System.Configuration.ConfigurationSettings.AppSettings["DefaultChatKickMessage"];
-			defaultChatBanMessage     = (string) System.Configuration.ConfigurationSettings.AppSettings["DefaultChatBanMessage"];
-			defaultEventMessage     = (string) System.Configuration.ConfigurationSettings.AppSettings["DefaultEventMessage"];
-			banURL     = (string) System.Configuration.ConfigurationSettings.AppSettings["BanWebServiceURL"];
+			defaultChatWarningMessage = System.Configuration.ConfigurationSettings.AppSettings["DefaultChatWarningMessage"];
+			defaultChatKickMessage    = System.Configuration.ConfigurationSettings.AppSettings["DefaultChatKickMessage"];
+			defaultChatBanMessage     = System.Configuration.ConfigurationSettings.AppSettings["DefaultChatBanMessage"];
+			defaultEventMessage     = System.Configuration.ConfigurationSettings.AppSettings["DefaultEventMessage"];
+			banURL     = System.Configuration.ConfigurationSettings.AppSettings["BanWebServiceURL"];
 			
 
 			// The login page is created here because Main runs it as the application's first form.
@@ -199,7 +199,7 @@ namespace AdminTool
 			{
 				webClient.DownloadData(kickURL.Replace( "%n", Uri.EscapeDataString(name)));
 			}
-			catch(Exception ee)
+			catch(Exception)
 			{
 			}
 		}
@@ -210,7 +210,7 @@ namespace AdminTool
 			{
 				webClient.DownloadData(warnURL.Replace( "%n", Uri.EscapeDataString(name)));
 			}
-			catch(Exception ee)
+			catch(Exception)
 			{
 			}
 		}
@@ -241,7 +241,7 @@ namespace AdminTool
 				System.Net.WebResponse response = request.GetResponse();
 				post = response.GetResponseStream();
 				System.IO.StreamReader reader = new System.IO.StreamReader(post);
-				string text = reader.ReadToEnd();
+				reader.ReadToEnd();
 				reader.Close();
 				post.Close();
 				response.Close();

@@ -157,7 +157,7 @@ namespace AdminTool
 				}
 				return messageType;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return null;
 			}
@@ -211,7 +211,7 @@ namespace AdminTool
 					
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return null;
 			}
@@ -254,7 +254,7 @@ namespace AdminTool
 					}
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return null;
 			}
@@ -295,7 +295,7 @@ namespace AdminTool
 					}
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return null;
 			}

@@ -64,7 +64,7 @@ namespace AdminTool
 			{
 				base.Dispose( disposing );
 			}
-			catch (System.Exception e)
+			catch (System.Exception)
 			{
 				System.Threading.Thread.Sleep(2000);
 				base.Dispose (disposing);

@@ -82,9 +82,7 @@ namespace AdminTool
             }
             catch (SocketException se)
             {
-                string str;
-                str = "\nConnection failed, is the server running?\n" + se.Message;
-                MessageBox.Show(str);
+                MessageBox.Show("\nConnection failed, is the server running?\n" + se.Message);
             }
         }
 
@@ -111,7 +109,7 @@ namespace AdminTool
                 }
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 allDone.Set();
                 System.Windows.Forms.MessageBox.Show(
@@ -155,7 +153,7 @@ namespace AdminTool
                     return;
                 }
             }
-            catch (Exception ee)
+            catch (Exception)
             {
             }
         }
@@ -192,7 +190,7 @@ namespace AdminTool
                     return;
                 }
             }
-            catch (Exception ee)
+            catch (Exception)
             {
             }
         }
@@ -208,7 +206,7 @@ namespace AdminTool
                 Array.Clear(rcvSocPkt.dataBuffer, 0, rcvSocPkt.dataBuffer.Length);
                 m_result = m_clientSocket.BeginReceive(rcvSocPkt.dataBuffer, 0, rcvSocPkt.dataBuffer.Length, SocketFlags.None, m_pfnCallBack, rcvSocPkt);
             }
-            catch (SocketException se)
+            catch (SocketException)
             {
             }
         }
@@ -283,7 +281,7 @@ namespace AdminTool
             {
                MessageBox.Show(se.ToString());
             }
-            catch (Exception ee)
+            catch (Exception)
             {
                         myWindow.messagesRichTextBox.SelectionColor = Color.DarkRed;
                         myWindow.messagesRichTextBox.AppendText("**** No More users Left in the room. Room has been destroyed since it was a user created room. Please close this window and watch another room ***");

@@ -63,9 +63,7 @@ namespace AdminTool
             }
 			catch(SocketException se)
 			{
-				string str;
-				str = "\nConnection failed, is the server running?\n" + se.Message ;
-				MessageBox.Show(str);
+				MessageBox.Show("\nConnection failed, is the server running?\n" + se.Message);
 			}
 		}
 		public void onJalbebexConnect(IAsyncResult asyn)
@@ -166,8 +164,7 @@ namespace AdminTool
                     // Request room list
                     string sMsg = m_MessageFactory.createRoomListRequest(m_ProducerID);
                     // Convert to byte array and send it.
-                    Byte[] byData = new Byte[sMsg.Length];
-                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+                    Byte[] byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length);
 
                     if (m_pfnCallBack2 == null)
                     {
@@ -202,8 +199,7 @@ namespace AdminTool
                     // Request event user list
                     string sMsg = m_MessageFactory.createEventUserListRequest(m_ProducerID);
                     // Convert to byte array and send it.
-                    Byte[] byData = new Byte[sMsg.Length];
-                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+                    Byte[] byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length);
 
                     if (m_pfnCallBack2 == null)
                     {
@@ -239,8 +235,7 @@ namespace AdminTool
                     // Request user list of the room
                     string sMsg = m_MessageFactory.createUserListRequest(m_ProducerID, lookupRoom.ClientKey);
                     // Convert to byte array and send it.
-                    Byte[] byData = new Byte[sMsg.Length];
-                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+                    Byte[] byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length);
 
                     if (m_pfnCallBack2 == null)
                     {
@@ -276,8 +271,7 @@ namespace AdminTool
                     // Request monitoring of the user
                     string sMsg = m_MessageFactory.createMonitorUserRequest(m_ProducerID,m_UserName);
                     // Convert to byte array and send it.
-                    Byte[] byData = new Byte[sMsg.Length];
-                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+                    Byte[] byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length);
 
                     if (m_pfnCallBack2 == null)
                     {
@@ -308,10 +302,9 @@ namespace AdminTool
 						ConnectToAdminServer();
 						return;
 					}
-                    string sMsg = "<admin type=\"000\"" + " id=\"" + m_ProducerID + "\"/>"; ;
+                    string sMsg = "<admin type=\"000\"" + " id=\"" + m_ProducerID + "\"/>";
 					// Convert to byte array and send it.
-					Byte[] byData = new Byte[sMsg.Length]; 
-                    byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length); ;
+					Byte[] byData = Encoding.ASCII.GetBytes(sMsg.ToCharArray(), 0, sMsg.Length);
 
 					if(m_pfnCallBack2 == null )
 					{
@@ -348,9 +341,7 @@ namespace AdminTool
 			}
 			catch(SocketException se)
 			{
-				string str;
-				str = "\nConnection failed, is the server running?\n" + se.Message ;
-				MessageBox.Show(str);
+				MessageBox.Show("\nConnection failed, is the server running?\n" + se.Message);
 			}
 			finally
 			{
