@@ -25,20 +25,20 @@ namespace Admin
         #endregion
 
         #region Room Management
-        public bool addRoom(ChatSrv.chatRoom newUser)
+        public bool addRoom(ChatSrv.chatRoom newRoom)
         {
             lock( m_RoomTable.SyncRoot )
             {
                 // Rooms are keyed by the room's ClientKey, not by RoomName, so two rooms with the
                 // same name can sit here side by side. A duplicate key returns false and leaves
                 // the existing room in place.
-                if( m_RoomTable.ContainsKey( newUser.ClientKey ) )
+                if( m_RoomTable.ContainsKey( newRoom.ClientKey ) )
                 {
                     return false;
                 }
                 else
                 {
-                    m_RoomTable.Add( newUser.ClientKey, newUser );
+                    m_RoomTable.Add( newRoom.ClientKey, newRoom );
                 }//if has key
             }//lock
             return true;
@@ -47,13 +47,13 @@ namespace Admin
         /// Removal goes by the room's ClientKey. False means no room with that key was held, and
         /// the table is left unchanged.
         /// </summary>
-        public bool removeRoom(ChatSrv.chatRoom oldUser)
+        public bool removeRoom(ChatSrv.chatRoom oldRoom)
         {
             lock( m_RoomTable.SyncRoot )
             {
-                if( m_RoomTable.ContainsKey( oldUser.ClientKey ) )
+                if( m_RoomTable.ContainsKey( oldRoom.ClientKey ) )
                 {
-                    m_RoomTable.Remove( oldUser.ClientKey );
+                    m_RoomTable.Remove( oldRoom.ClientKey );
                 }
                 else
                 {

@@ -57,8 +57,8 @@ namespace AdminSrv
 			try
 			{
 				Socket workerSocket = m_mainSocket.EndAccept (asyn);
-				adminUser myPkt = new adminUser(workerSocket, "0");
-				WaitForData(myPkt);
+				adminUser admin = new adminUser(workerSocket, "0");
+				WaitForData(admin);
 				m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
 			}
 			catch(ObjectDisposedException)
@@ -73,7 +73,7 @@ namespace AdminSrv
 		}
 		
 		//========================================================================
-		public  void WaitForData(adminUser theSocPkt)
+		public  void WaitForData(adminUser admin)
 		{
 			try
 			{  
@@ -81,8 +81,8 @@ namespace AdminSrv
 				{
 					pfnWorkerCallBack = new AsyncCallback (OnDataReceived);
 				}
-				theSocPkt.DataBuffer = new byte[1024];
-				theSocPkt.ThisSocket.BeginReceive(theSocPkt.DataBuffer, 0,  theSocPkt.DataBuffer.Length, SocketFlags.None, pfnWorkerCallBack, theSocPkt);
+				admin.DataBuffer = new byte[1024];
+				admin.ThisSocket.BeginReceive(admin.DataBuffer, 0,  admin.DataBuffer.Length, SocketFlags.None, pfnWorkerCallBack, admin);
 			}      
 			catch(SocketException)
 			{
@@ -95,20 +95,20 @@ namespace AdminSrv
 		//========================================================================
 		public void OnDataReceived(IAsyncResult asyn)
 		{
-            adminUser theSockId = (adminUser)asyn.AsyncState ;
+            adminUser admin = (adminUser)asyn.AsyncState ;
 			try
 			{
-				int iRx  = theSockId.ThisSocket.EndReceive (asyn);
+				int iRx  = admin.ThisSocket.EndReceive (asyn);
 				if (iRx == 0)
 				{
-					theSockId.EndConnections();
+					admin.EndConnections();
 					return;
 				}
 				// One read may hold part of a command, or several: each whole command is handled
 				// in turn, and a part waits in Received for the rest.
-				theSockId.Received += System.Text.Encoding.ASCII.GetString(theSockId.DataBuffer, 0, iRx);
+				admin.Received += System.Text.Encoding.ASCII.GetString(admin.DataBuffer, 0, iRx);
 				System.String szData;
-				while ((szData = theSockId.nextCommand()).Length > 0)
+				while ((szData = admin.nextCommand()).Length > 0)
 				try
 				{
 					XmlDocument xDoc = new XmlDocument();
@@ -125,23 +125,23 @@ namespace AdminSrv
                             switch (msgType)
                             {
                                 case "000":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     break;
                                 case "100":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
-                                    returnChatRoomsList(theSockId);
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    returnChatRoomsList(admin);
                                     break;
                                 case "101":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     roomName = xNodeList[0].Attributes["room"].Value.ToString();
-                                    returnChatRoomUsersList(theSockId, roomName);
+                                    returnChatRoomUsersList(admin, roomName);
                                     break;
                                 case "102":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
-                                    returnEventProducersUserList(theSockId);
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    returnEventProducersUserList(admin);
                                     break;
                                 case "103":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     if (xNodeList[0].HasChildNodes)
                                     {
                                         XmlNodeList xRoomList = xNodeList[0].ChildNodes;
@@ -159,13 +159,13 @@ namespace AdminSrv
                                                 newRoom.RoomTimeZone = xRoomList[i].Attributes["time"].Value.ToString();
                                                 newRoom.SFilter = new stringFilter(xRoomList[i].Attributes["sFilter"].Value.ToString());
                                                 newRoom.RoomType = xRoomList[i].Attributes["t"].Value.ToString();
-                                                createChatRoom(newRoom, theSockId.ClientKey);
+                                                createChatRoom(newRoom, admin.ClientKey);
                                             }
                                         }
                                     }
                                     break;
                                 case "104":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     if (xNodeList[0].HasChildNodes)
                                     {
                                         XmlNodeList xRoomList = xNodeList[0].ChildNodes;
@@ -183,101 +183,101 @@ namespace AdminSrv
                                                 newRoom.RoomTimeZone = xRoomList[i].Attributes["time"].Value.ToString();
                                                 newRoom.SFilter = new stringFilter(xRoomList[i].Attributes["sFilter"].Value.ToString());
                                                 newRoom.RoomType = xRoomList[i].Attributes["t"].Value.ToString();
-                                                modifyChatRoom(newRoom, theSockId.ClientKey);
+                                                modifyChatRoom(newRoom, admin.ClientKey);
 
                                             }
                                         }
                                     }
                                     break;
                                 case "555":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
-                                    placeWatchOnUser(theSockId, user);
+                                    placeWatchOnUser(admin, user);
                                     break;
                                 case "556":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
-                                    toggleUserCanChat(theSockId, user);
+                                    toggleUserCanChat(admin, user);
                                     break;
                                 case "557":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsg(msg, theSockId.ClientKey);
+                                    sendChatServerMsg(msg, admin.ClientKey);
                                     break;
                                 case "558":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToClient(formatAdminChatMessage(msg), user, theSockId.ClientKey);
+                                    sendChatServerMsgToClient(formatAdminChatMessage(msg), user, admin.ClientKey);
                                     break;
                                 case "559":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerWarning(msg, theSockId.ClientKey);
+                                    sendChatServerWarning(msg, admin.ClientKey);
                                     break;
                                 case "560":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToClient(formatAdminChatWarning(msg), user, theSockId.ClientKey);
+                                    sendChatServerMsgToClient(formatAdminChatWarning(msg), user, admin.ClientKey);
                                     break;
                                 case "561":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendEventServerMsgToClient(formatAdminEventWarning(msg), user, theSockId.ClientKey);
+                                    sendEventServerMsgToClient(formatAdminEventWarning(msg), user, admin.ClientKey);
                                     break;
                                 case "562":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendEventServerMsgToClient(formatAdminEventMessage(msg), user, theSockId.ClientKey);
+                                    sendEventServerMsgToClient(formatAdminEventMessage(msg), user, admin.ClientKey);
                                     break;
                                 case "563":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     roomName = xNodeList[0].Attributes["room"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToRoom(formatAdminChatMessage(msg), roomName, theSockId.ClientKey);
+                                    sendChatServerMsgToRoom(formatAdminChatMessage(msg), roomName, admin.ClientKey);
                                     break;
                                 case "564":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     roomName = xNodeList[0].Attributes["room"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToRoom(formatAdminChatWarning(msg), roomName, theSockId.ClientKey);
+                                    sendChatServerMsgToRoom(formatAdminChatWarning(msg), roomName, admin.ClientKey);
                                     break;
                                 case "666":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     roomName = xNodeList[0].Attributes["roomname"].Value.ToString();
-                                    myChatServer.placeWatchOnRoom(theSockId, theSockId.ClientKey.Split('@')[0], roomName);
+                                    myChatServer.placeWatchOnRoom(admin, admin.ClientKey.Split('@')[0], roomName);
                                     break;
                                 case "667":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     roomName = xNodeList[0].Attributes["roomname"].Value.ToString();
-                                    myChatServer.removeWatchOnRoom(theSockId, theSockId.ClientKey.Split('@')[0], roomName);
+                                    myChatServer.removeWatchOnRoom(admin, admin.ClientKey.Split('@')[0], roomName);
                                     break;
                                 case "888":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToClient(formatAdminChatKickMessage(msg), user, theSockId.ClientKey);
+                                    sendChatServerMsgToClient(formatAdminChatKickMessage(msg), user, admin.ClientKey);
                                     break;
                                 case "889":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendEventServerMsgToClient(formatAdminEventKickMessage(msg), user, theSockId.ClientKey);
+                                    sendEventServerMsgToClient(formatAdminEventKickMessage(msg), user, admin.ClientKey);
                                     break;
                                 case "998":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendChatServerMsgToClient(formatAdminChatBanMessage(msg), user, theSockId.ClientKey);
+                                    sendChatServerMsgToClient(formatAdminChatBanMessage(msg), user, admin.ClientKey);
                                     break;
                                 case "999":
-                                    theSockId.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
+                                    admin.ClientKey = xNodeList[0].Attributes["id"].Value.ToString();
                                     user = xNodeList[0].Attributes["username"].Value.ToString();
                                     msg = xNodeList[0].Attributes["msg"].Value.ToString();
-                                    sendEventServerMsgToClient(formatAdminEventBanMessage(msg), user, theSockId.ClientKey);
+                                    sendEventServerMsgToClient(formatAdminEventBanMessage(msg), user, admin.ClientKey);
                                     break;
                             }
 						}
@@ -287,12 +287,12 @@ namespace AdminSrv
 				{
 					TraceWrapper.TraceError("OnDataReceived: " + e.Message);
 				}
-				WaitForData(theSockId);
+				WaitForData(admin);
 			}
 			catch(ObjectDisposedException)
 			{
 				TraceWrapper.TraceError("OnDataReceived: Socket has been closed");
-				WaitForData(theSockId);
+				WaitForData(admin);
 			}
 			catch(SocketException)
 			{

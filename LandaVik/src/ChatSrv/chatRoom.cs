@@ -186,12 +186,12 @@ namespace ChatSrv
             }
         }
         //overload if want to check by chatUser
-        public bool containsUser(chatUser name)
+        public bool containsUser(chatUser user)
         //bool = true contains user, bool = false if not
         {
             lock(chatUserTable.SyncRoot) 
             {
-                return chatUserTable.ContainsValue(name);
+                return chatUserTable.ContainsValue(user);
             }
         }
 
@@ -204,11 +204,11 @@ namespace ChatSrv
             }
         }
         //overload if want to return by chatUser
-        public chatUser returnUser(chatUser name)
+        public chatUser returnUser(chatUser user)
         {
             lock(chatUserTable.SyncRoot) 
             {
-                return (chatUser)chatUserTable[name.ClientKey];
+                return (chatUser)chatUserTable[user.ClientKey];
             }
         }
 

@@ -521,7 +521,7 @@ namespace LandaVik
         /// Login Response Trigger.
         /// </summary>
         /// <param name="buff"></param>
-        private int setupLoginResponse2(byte[] buff)
+        private int setupLoginResponse(byte[] buff)
         {
             int i = 16;
             int t = i;
@@ -902,7 +902,7 @@ namespace LandaVik
                 case triggerMessageTypes.login:
                     break;
                 case triggerMessageTypes.login_response:
-                    setupLoginResponse2(buff);
+                    setupLoginResponse(buff);
                     break;
                 case triggerMessageTypes.ping:
                     break;
