@@ -346,7 +346,7 @@ namespace AdminTool
         /// Returns true when no loaded room's ClientKey equals the text, and also when the room
         /// list is null.
         /// </summary>
-        private bool containsChatRoom(string text)
+        private bool isUnusedRoomKey(string text)
         {
             if (myParent.M_MainWindow.MyChatRooms != null) {
                 for (int i = 0; i < myParent.M_MainWindow.MyChatRooms.Length; i++) {
@@ -380,7 +380,7 @@ namespace AdminTool
 
 			if(isNew)
 			{
-                if (containsChatRoom(roomNameTextBox.Text))
+                if (isUnusedRoomKey(roomNameTextBox.Text))
                 {
                     ChatSrv.chatRoom newRoom;
                     string roomCode;
@@ -431,7 +431,7 @@ namespace AdminTool
 
                     // Send the new room info to the server, unless a room has its key (the
                     // time-zone code and the name) already
-                    if (containsChatRoom(newRoom.ClientKey))
+                    if (isUnusedRoomKey(newRoom.ClientKey))
                         myParent.m_CurrentUser.M_Client.createNewRoom(newRoom);
                     else
                         MessageBox.Show("You may not create a new chat room with the same name as another existing chatroom");

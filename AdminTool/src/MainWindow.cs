@@ -67,9 +67,9 @@ namespace AdminTool
 		/// Each flag records the last sort direction of one list. Each column click flips it, so
 		/// the first click gives ascending order.
 		/// </summary>
-		private bool	m_SortSwitch1 = true;
-		private bool	m_SortSwitch2 = true;
-		private bool	m_SortSwitch3 = true;
+		private bool	m_EventUsersSortDescending = true;
+		private bool	m_ChatUsersSortDescending = true;
+		private bool	m_ChatRoomsSortDescending = true;
 
 		private const char			SERVER_DELIMITER_CHAR		= ';';
 		private const char			IP_DESCRIPTION_DELIMITER	= '-';
@@ -764,9 +764,9 @@ namespace AdminTool
 
 		private void listView_EventUsers_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)
 		{
-			m_SortSwitch1 = !m_SortSwitch1;
+			m_EventUsersSortDescending = !m_EventUsersSortDescending;
 
-			if ( m_SortSwitch1 )
+			if ( m_EventUsersSortDescending )
 				listView_EventUsers.Sorting = System.Windows.Forms.SortOrder.Descending;
 			else
 				listView_EventUsers.Sorting = System.Windows.Forms.SortOrder.Ascending;
@@ -774,9 +774,9 @@ namespace AdminTool
 
 		private void listView_ChatUsers_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)
 		{
-			m_SortSwitch2 = !m_SortSwitch2;
+			m_ChatUsersSortDescending = !m_ChatUsersSortDescending;
 
-			if ( m_SortSwitch2 )
+			if ( m_ChatUsersSortDescending )
 				listView_ChatUsers.Sorting  = System.Windows.Forms.SortOrder.Descending;
 			else
 				listView_ChatUsers.Sorting  = System.Windows.Forms.SortOrder.Ascending;

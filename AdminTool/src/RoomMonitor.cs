@@ -27,7 +27,7 @@ namespace AdminTool
 		private System.Windows.Forms.Panel panel_Button;
 		private System.Windows.Forms.Button button_Close;
 		public System.Windows.Forms.RichTextBox messagesRichTextBox;
-		private System.Windows.Forms.CheckBox checkBox1;
+		private System.Windows.Forms.CheckBox checkBox_KeepOnTop;
 		private System.Windows.Forms.Panel panel1;
 		public System.Windows.Forms.CheckBox checkBox_Pause;
 		/// <summary>
@@ -89,7 +89,7 @@ namespace AdminTool
 			this.panel_Button = new System.Windows.Forms.Panel();
 			this.checkBox_Pause = new System.Windows.Forms.CheckBox();
 			this.button_Close = new System.Windows.Forms.Button();
-			this.checkBox1 = new System.Windows.Forms.CheckBox();
+			this.checkBox_KeepOnTop = new System.Windows.Forms.CheckBox();
 			this.panel1 = new System.Windows.Forms.Panel();
 			this.panel_RoomName.SuspendLayout();
 			this.panel_LabelMessages.SuspendLayout();
@@ -172,7 +172,7 @@ namespace AdminTool
 			// 
 			this.panel_Button.Controls.Add(this.checkBox_Pause);
 			this.panel_Button.Controls.Add(this.button_Close);
-			this.panel_Button.Controls.Add(this.checkBox1);
+			this.panel_Button.Controls.Add(this.checkBox_KeepOnTop);
 			this.panel_Button.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.panel_Button.DockPadding.All = 6;
 			this.panel_Button.Location = new System.Drawing.Point(0, 382);
@@ -200,16 +200,16 @@ namespace AdminTool
 			this.button_Close.Text = "Close";
 			this.button_Close.Click += new System.EventHandler(this.RoomMonitor_ButtonClose);
 			// 
-			// checkBox1
+			// checkBox_KeepOnTop
 			// 
-			this.checkBox1.Dock = System.Windows.Forms.DockStyle.Left;
-			this.checkBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.checkBox1.Location = new System.Drawing.Point(6, 6);
-			this.checkBox1.Name = "checkBox1";
-			this.checkBox1.Size = new System.Drawing.Size(186, 20);
-			this.checkBox1.TabIndex = 2;
-			this.checkBox1.Text = "Always Keep Window on Top?";
-			this.checkBox1.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+			this.checkBox_KeepOnTop.Dock = System.Windows.Forms.DockStyle.Left;
+			this.checkBox_KeepOnTop.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.checkBox_KeepOnTop.Location = new System.Drawing.Point(6, 6);
+			this.checkBox_KeepOnTop.Name = "checkBox_KeepOnTop";
+			this.checkBox_KeepOnTop.Size = new System.Drawing.Size(186, 20);
+			this.checkBox_KeepOnTop.TabIndex = 2;
+			this.checkBox_KeepOnTop.Text = "Always Keep Window on Top?";
+			this.checkBox_KeepOnTop.CheckedChanged += new System.EventHandler(this.checkBox_KeepOnTop_CheckedChanged);
 			// 
 			// panel1
 			// 
@@ -278,7 +278,7 @@ namespace AdminTool
 			this.Close();
 		}
 
-		private void checkBox1_CheckedChanged(object sender, System.EventArgs e)
+		private void checkBox_KeepOnTop_CheckedChanged(object sender, System.EventArgs e)
 		{
 			// Flips TopMost rather than copying the checkbox, so the two stay in step only while
 			// nothing else sets TopMost.
